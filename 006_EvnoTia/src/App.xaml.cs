@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Net.Http;
 using System.Windows;
 using EvnoTia.Model;
-using static EvnoTia.CONFIG;
 
 namespace EvnoTia
 {
@@ -12,5 +11,10 @@ namespace EvnoTia
     /// </summary>
     public partial class App : Application
     {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            new MainWindow().Show();
+        }
     }
 }
