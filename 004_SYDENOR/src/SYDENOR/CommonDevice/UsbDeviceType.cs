@@ -1,5 +1,4 @@
 using System.Management;
-using HidLibrary;
 using System.IO.Ports;
 
 namespace SYDENOR.CommonDevice

@@ -1,4 +1,3 @@
-using LayUI.Wpf.Navigation.Model;
 using Prism.Events;
 
 namespace Layui.Core.CustomEvent

@@ -455,7 +455,7 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
                 dataTempMotor = this.DataTempMotor.ToString("F1");
 
             string dataStatus = this.DataStatus.ToString();
-            string dataTime = GeneralToolsHelper.ConvertDateTimeToUnixTimestamp(this.DataTime, false).ToString("F6");
+            string dataTime = Layui.Core.AppHelper.DateTimeToTimestamp.ToTimestampSeconds(this.DataTime).ToString("F6");
             string dataCanSendType = "";
             // A flag of 1 writes "1". Any other value, including 0, writes "HwCAN".
             if (canFlag == 1)

@@ -1,4 +1,3 @@
-using SYDENOR.Common.Helper;
 using System;
 using System.Collections.Generic;
 

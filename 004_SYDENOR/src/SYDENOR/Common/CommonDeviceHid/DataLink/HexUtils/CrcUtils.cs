@@ -47,9 +47,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink.HexUtils
                         crc >>= 1;
                 }
             }
-            // Despite the tuple names, the first item is the low byte, matching Modbus, which
-            // sends the low CRC byte first.
-            return ((byte)(crc & 0xFF), (byte)((crc >> 8) & 0xFF));
+            return ((byte)((crc >> 8) & 0xFF), (byte)(crc & 0xFF));
         }
     }
 }
