@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EvnoTia.Configs;
 
 namespace EvnoTia.Model
 {
@@ -47,5 +48,22 @@ namespace EvnoTia.Model
         public string Psd = "";
 
         public int xieyi = 1;
+
+        //本地API端口
+        public int ListeningPort = 8080;
+        //Url导入的地址，不含"://"的记为API地址
+        public string url = "";
+        //Url导入内容的分隔符（换行之外）
+        public string splitStr = "";
+        public List<UrlImportConf> urlImport = new List<UrlImportConf>();
+
+        //验证地址
+        public List<Verify> verifies = new List<Verify>();
+        public int verifyReTryTimes = 3;
+        public int verifyTimeOut = 1000;
+        public int verifyTimes = 1;
+
+        //代理库(MongoDB)连接
+        public string mongoDB = "mongodb://127.0.0.1:27017";
     }
 }

@@ -40,6 +40,24 @@ namespace EvnoTia.Model
         public string _encoding;
         public int _enable;
 
+        public Guid Id { get; set; } = Guid.NewGuid();
+        public string Url { get; set; }
+        public bool Enable { get; set; }
+        //描述
+        public string Note { get; set; }
+        public bool Http { get; set; }
+        public bool Https { get; set; }
+        //间隔(毫秒)
+        public int Interval { get; set; }
+        public int RetryTimes { get; set; }
+        public int TimeoutMs { get; set; }
+        //代理源数量
+        public int SourceTarget { get; set; }
+        //响应码
+        public string StatusCode { get; set; }
+        //是否检查响应码
+        public bool CheckStatus { get; set; }
+
 
     }
 }
