@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using EvnoTia.Model;
-using EvnoTia.Model.Tenant;
-using EvnoTia.View.Tenant;
-using EvnoTia.ViewModel.Tenant.Login;
 
 namespace EvnoTia.View
 {
@@ -12,9 +9,14 @@ namespace EvnoTia.View
     /// </summary>
     public partial class AddVerifyUrl : Window
     {
+        private readonly Verify verify;
+        private readonly List<Verify> list;
+
         public AddVerifyUrl(Verify verify, List<Verify> list)
         {
             InitializeComponent();
+            this.verify = verify;
+            this.list = list;
             // Null verify means add mode; otherwise the dialog edits verify and prefills its
             // fields.
             if (verify == null)
@@ -35,6 +37,21 @@ namespace EvnoTia.View
 
         public void button_Click(object sender, RoutedEventArgs e)
         {
+            if (string.IsNullOrWhiteSpace(Url.Text))
+            {
+                MyMessageBox.ShowDialog("验证Url不能为空");
+                return;
+            }
+            if (verify == null)
+            {
+                list.Add(new Verify { Url = Url.Text, CheckStatus = verifyHandle.CheckStatus });
+            }
+            else
+            {
+                verify.Url = Url.Text;
+                verify.CheckStatus = verifyHandle.CheckStatus;
+            }
+            this.Close();
         }
     }
 }

@@ -4,7 +4,13 @@ namespace EvnoTia.View
 {
     public class MessageBoxCanEventArgs : EventArgs
     {
-        public MessageResultCan Result { get; set; }
+        public MessageBoxCanEventArgs(string result)
+        {
+            Result = result;
+        }
+
+        //"Yes" 或 "No"
+        public string Result { get; set; }
     }
 
     public class MessageResultCan

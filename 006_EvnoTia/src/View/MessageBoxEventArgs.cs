@@ -4,6 +4,11 @@ namespace EvnoTia.View
 {
     public class MessageBoxEventArgs : EventArgs
     {
+        public MessageBoxEventArgs(string result)
+        {
+            Result = new MessageResult { IsYes = result == "Yes" };
+        }
+
         public MessageResult Result { get; set; }
     }
 

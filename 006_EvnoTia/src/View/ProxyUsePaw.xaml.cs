@@ -11,7 +11,7 @@ namespace EvnoTia.View
         public ProxyUsePaw(ProxyUsePawLoad data)
         {
             InitializeComponent();
-            this.Pass.Password = data.Pass;
+            this.Pass.Password = data.Password;
             this.User.Text = data.User;
         }
 
@@ -40,7 +40,7 @@ namespace EvnoTia.View
             // These writes change the in-memory configuration; this method does not call
             // Conf.Update.
             Configs.Conf.proxyUsePaw.User = this.User.Text;
-            Configs.Conf.proxyUsePaw.Pass = this.Pass.Password;
+            Configs.Conf.proxyUsePaw.Password = this.Pass.Password;
             MyMessageBox.ShowDialog("保存成功");
             this.Close();
 

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using EvnoTia.Configs;
 using EvnoTia.Dao;
@@ -15,6 +16,9 @@ namespace EvnoTia.View
         public VerifySet(VerifyLoad data)
         {
             InitializeComponent();
+            this.retryTimes.Text = Conf.Metadata().verifyReTryTimes.ToString();
+            this.timeoutMs.Text = Conf.Metadata().verifyTimeOut.ToString();
+            this.sourceTarget.Text = Conf.Metadata().verifyTimes.ToString();
             refresh();
         }
 
@@ -156,18 +160,41 @@ namespace EvnoTia.View
                 Conf.Metadata().verifies[selectedIndex].TimeoutMs = Int32.Parse(this.timeoutMs.Text);
                 Conf.Update();
             }
+            refresh();
 
         }
 
         public void UpdUrl_Click(object sender, RoutedEventArgs e)
         {
-
+            if (selectedRow == null)
+            {
+                MyMessageBox.ShowDialog("请先选择要修改的验证Url");
+                return;
+            }
+            new AddVerifyUrl(selectedRow, Conf.Metadata().verifies).ShowDialog();
+            Conf.Update();
+            refresh();
         }
 
 
         public void DelUrl_Click(object sender, RoutedEventArgs e)
         {
-
+            if (selectedRow == null)
+            {
+                MyMessageBox.ShowDialog("请先选择要删除的验证Url");
+                return;
+            }
+            Verify row = selectedRow;
+            MyMessageBoxCan.Show("确定要删除选中的验证Url吗", (a, b) =>
+            {
+                if (b.Result == "Yes")
+                {
+                    Conf.Metadata().verifies.Remove(row);
+                    Conf.Update();
+                    ChecksIPThread.refreshVerify();
+                    refresh();
+                }
+            });
         }
 
         /// <summary>
@@ -281,6 +308,19 @@ namespace EvnoTia.View
         /// -1 means no selection and is meaningful only while selectedRow is set.
         /// </summary>
         private int selectedIndex = -1;
+
+        /// <summary>
+        /// 选中行：记下它和它在 verifies 中的位置
+        /// </summary>
+        public void datalist_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            selectedRow = datalist.SelectedItem as Verify;
+            selectedIndex = selectedRow == null ? -1 : Conf.Metadata().verifies.IndexOf(selectedRow);
+            if (selectedRow != null)
+            {
+                this.isEnable.IsChecked = selectedRow.Enable;
+            }
+        }
 
         /// <summary>
         /// 右键监听
