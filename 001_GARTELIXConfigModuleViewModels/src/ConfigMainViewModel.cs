@@ -6,7 +6,6 @@ using GARTELIX.Domain.Entities;
 using GARTELIX.Domain.Exceptions;
 using LayUI.Wpf.Enum;
 using LayUI.Wpf.Global;
-using Mapster;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Services.Dialogs;
@@ -21,7 +20,6 @@ using System.Windows;
 using System.Windows.Input;
 using RalteRix.Shared.Extensions;
 using RalteRix.Shared.Helpers;
-using RalteRix.WPF.Global;
 using RalteRix.WPF.Navigation;
 using ButtonResult = LayUI.Wpf.Enum.ButtonResult;
 
