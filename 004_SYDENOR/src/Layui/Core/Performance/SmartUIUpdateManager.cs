@@ -353,14 +353,11 @@ namespace Layui.Core.Performance
             
             // 等待当前批处理完成
             await _updateSemaphore.WaitAsync();
-            try
-            {
-                ProcessBatchUpdates(null);
-            }
-            finally
-            {
-                _updateSemaphore.Release();
-            }
+            _updateSemaphore.Release();
+            // 执行最后一批，并等待其释放信号量
+            ProcessBatchUpdates(null);
+            await _updateSemaphore.WaitAsync();
+            _updateSemaphore.Release();
         }
 
         /// <summary>
