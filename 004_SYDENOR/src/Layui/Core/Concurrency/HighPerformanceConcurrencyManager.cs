@@ -409,8 +409,6 @@ namespace Layui.Core.Concurrency
                     return item;
                 }
 
-                // Returns null when TryDequeue took the item after the semaphore slot was granted;
-                // the extra slot is left unused.
                 return null;
             }
 
@@ -419,7 +417,9 @@ namespace Layui.Core.Concurrency
             /// </summary>
             public bool TryDequeue(out IThreadPoolWorkItem item)
             {
-                if (_queue.TryDequeue(out item))
+                item = null;
+                // 先取信号量名额，使 DequeueAsync 不会为已取走的项返回
+                if (_semaphore.Wait(0) && _queue.TryDequeue(out item))
                 {
                     Interlocked.Decrement(ref _count);
                     return true;

@@ -144,9 +144,12 @@ namespace Layui.Core.Performance
             
             try
             {
-                // Despite the name this is a blocking Add, so on a full queue it waits for room
-                // instead of failing.
-                _queue.Add(item);
+                // 队列已满时不等待，计为丢弃
+                if (!_queue.TryAdd(item))
+                {
+                    Interlocked.Increment(ref _totalDropped);
+                    return false;
+                }
                 Interlocked.Increment(ref _totalProcessed);
                 return true;
             }
@@ -167,13 +170,14 @@ namespace Layui.Core.Performance
             
             try
             {
-                while (!_cancellationTokenSource.Token.IsCancellationRequested)
+                // 停止后仍处理完队列中剩余的数据
+                while (!_queue.IsCompleted)
                 {
                     try
                     {
-                        // 等待数据
-                        T item = _queue.Take(_cancellationTokenSource.Token);
-                        batch.Add(item);
+                        // 等待数据，最多等一个批处理超时
+                        if (_queue.TryTake(out T item, _batchTimeout))
+                            batch.Add(item);
                         
                         // 批次已满或超时，立即处理
                         if (batch.Count >= _batchSize || stopwatch.Elapsed >= _batchTimeout)
@@ -214,9 +218,7 @@ namespace Layui.Core.Performance
         /// </summary>
         private async Task ProcessBatchWithLimiter(T[] batch)
         {
-            // Waits on the same token that shutdown cancels, so after StopAsync this throws and
-            // the final leftover batch can be lost through the outer catch.
-            await _processingLimiter.WaitAsync(_cancellationTokenSource.Token);
+            await _processingLimiter.WaitAsync();
             
             var processingStopwatch = Stopwatch.StartNew();
             try
@@ -281,13 +283,15 @@ namespace Layui.Core.Performance
             if (_disposed) return;
             _disposed = true;
             
-            // Dispose does not wait for the processing task, so a batch still running may go on
-            // after the semaphore and queue are disposed.
+            // 剩余数据处理完后再释放信号量和队列
             _queue.CompleteAdding();
             _cancellationTokenSource.Cancel();
-            _processingLimiter?.Dispose();
-            _queue?.Dispose();
-            _cancellationTokenSource?.Dispose();
+            _processingTask.ContinueWith(t =>
+            {
+                _processingLimiter?.Dispose();
+                _queue?.Dispose();
+                _cancellationTokenSource?.Dispose();
+            });
         }
     }
 }
