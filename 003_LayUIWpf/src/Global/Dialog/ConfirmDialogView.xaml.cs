@@ -4,6 +4,17 @@ using System.Windows.Controls;
 
 namespace LayUI.Wpf.Global.Dialog
 {
+    /// <summary>
+    /// ConfirmDialogView.xaml 的交互逻辑
+    /// </summary>
+    public partial class ConfirmDialogView : UserControl
+    {
+        public ConfirmDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+
     public static class ConfirmDialogExtensions
     {
         /// <summary>
