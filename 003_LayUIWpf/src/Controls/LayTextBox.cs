@@ -27,11 +27,13 @@ namespace LayUI.Wpf.Controls
         {
             Loaded += (s, e) =>
             {
-                // A window gives every element an adorner layer. Loaded can come again after the box
-                // is moved, so the adorner is added once.
+                // A window gives every element an adorner layer. The layer drops the adorner when the
+                // box leaves the tree (as a tab's content does), so each Loaded adds it unless it is there.
                 var layer = AdornerLayer.GetAdornerLayer(this);
-                if (layer == null || _adorner != null) return;
-                _adorner = new WatermarkAdorner(this);
+                if (layer == null) return;
+                var adorners = layer.GetAdorners(this);
+                if (_adorner != null && adorners != null && System.Array.IndexOf(adorners, _adorner) >= 0) return;
+                _adorner ??= new WatermarkAdorner(this);
                 layer.Add(_adorner);
             };
         }

@@ -15,11 +15,6 @@ namespace LayUI.Wpf.Extend
             DependencyProperty.RegisterAttached("InputType", typeof(InputType), typeof(LayTextBoxHelper),
                 new PropertyMetadata(InputType.Text, OnInputTypeChanged));
 
-        public static InputType GetInputType(TextBox textBox)
-        {
-            return (InputType)textBox.GetValue(InputTypeProperty);
-        }
-
         public static void SetInputType(TextBox textBox, InputType value)
         {
             textBox.SetValue(InputTypeProperty, value);
@@ -30,10 +25,12 @@ namespace LayUI.Wpf.Extend
             if (d is not TextBox textBox) return;
             // The handlers are removed first, so setting the type again does not hook them twice.
             textBox.PreviewTextInput -= TextBox_PreviewTextInput;
+            textBox.PreviewKeyDown -= TextBox_PreviewKeyDown;
             DataObject.RemovePastingHandler(textBox, TextBox_Pasting);
             if ((InputType)e.NewValue == InputType.Number)
             {
                 textBox.PreviewTextInput += TextBox_PreviewTextInput;
+                textBox.PreviewKeyDown += TextBox_PreviewKeyDown;
                 DataObject.AddPastingHandler(textBox, TextBox_Pasting);
                 // An IME would pass other characters around PreviewTextInput.
                 System.Windows.Input.InputMethod.SetIsInputMethodEnabled(textBox, false);
@@ -52,6 +49,12 @@ namespace LayUI.Wpf.Extend
         private static void TextBox_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
             e.Handled = !IsDigits(e.Text);
+        }
+
+        // A text box types a space without raising PreviewTextInput, so it is stopped as a key.
+        private static void TextBox_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            if (e.Key == System.Windows.Input.Key.Space) e.Handled = true;
         }
 
         private static void TextBox_Pasting(object sender, DataObjectPastingEventArgs e)
