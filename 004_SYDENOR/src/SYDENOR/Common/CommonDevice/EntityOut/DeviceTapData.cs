@@ -482,7 +482,7 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
         {
             string hex6 = iCommonHex.toLB(hex1.Substring(12, 4));
             string hex7 = iCommonHex.toLB(hex1.Substring(16, 4));
-            string hex8 = iCommonHex.hexToStr2(iCommonHex.toLB(hex1.Substring(20, 4)));
+            string hex8 = iCommonHex.toLB(hex1.Substring(20, 4));
 
             string hex9 = iCommonHex.toLB(hex2.Substring(12, 4));
             string hex10 = iCommonHex.toLB(hex2.Substring(16, 4));
@@ -505,7 +505,7 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
             data.DataTempCap = GetHexValue(hex13);
             data.DataTempMotor = GetHexValue(hex14);
             data.DataStatus = iCommonHex.hexToInt(hex8);
-            data.DataStatusName = DeviceErr.GetDeviceErrName(hex8) + "(" + data.DataStatus.ToString("X4") + ")";
+            data.DataStatusName = DeviceErr.GetDeviceErrName(iCommonHex.hexToStr2(hex8)) + "(" + data.DataStatus.ToString("X4") + ")";
 
             return data;
         }

@@ -111,9 +111,9 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
                 {
                     lock (_bufferLock)
                     {
-                        // With no start marker anywhere, nothing in the buffer can begin a
-                        // message, so it is all dropped.
-                        _buffer.Clear();
+                        // With no start marker anywhere, all is dropped but a trailing "F",
+                        // which may begin a marker whose "1" comes in the next chunk.
+                        _buffer.Remove(0, bufferStr.EndsWith("F") ? bufferStr.Length - 1 : bufferStr.Length);
                     }
                     return;
                 }

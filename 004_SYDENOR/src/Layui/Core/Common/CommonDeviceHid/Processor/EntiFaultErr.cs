@@ -147,7 +147,7 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
         /// <summary>
         /// 每组记录大小（字节）
         /// </summary>
-        public int RecordSize { get; } = 22;
+        public int RecordSize { get; } = 20;
 
         /// <summary>
         /// 该详情数据的总可用字节数
