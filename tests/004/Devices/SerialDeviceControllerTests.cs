@@ -8,7 +8,6 @@ using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests.SYDENOR.Devices
@@ -49,6 +48,13 @@ namespace Tests.SYDENOR.Devices
 
     public class SerialDeviceControllerTests
     {
+        private static Thread Far(Action drive)
+        {
+            var thread = new Thread(() => drive());
+            thread.Start();
+            return thread;
+        }
+
         [Fact]
         public void Device_OpensSendsAndReceivesThroughIDevice_AndClosesOnDispose()
         {
@@ -64,12 +70,12 @@ namespace Tests.SYDENOR.Devices
             Assert.True(device.SendData("写", new byte[] { 0xAA, 0x01, 0x02 }));
             Assert.Equal(new byte[] { 0xAA, 0x01, 0x02 }, pty.ReadFar(3));
 
-            var reply = Task.Run(() => { pty.ReadFar(2); pty.Far.Write(new byte[] { 0xAA, 0x55, 0x10 }, 0, 3); });
+            var reply = Far(() => { pty.ReadFar(2); pty.Far.Write(new byte[] { 0xAA, 0x55, 0x10 }, 0, 3); });
             Assert.Equal(new byte[] { 0xAA, 0x55, 0x10 }, device.SendAndReceive("读", new byte[] { 0x11, 0x22 }, 20000));
-            reply.Wait();
+            reply.Join();
             Assert.True(notifyOnReceive);
 
-            var replies = Task.Run(() =>
+            var replies = Far(() =>
             {
                 pty.ReadFar(1);
                 pty.Far.Write(new byte[] { 1, 2 }, 0, 2);
@@ -77,7 +83,7 @@ namespace Tests.SYDENOR.Devices
                 pty.Far.Write(new byte[] { 3 }, 0, 1);
             });
             var all = device.SendAndReceiveMultiple("多", new byte[] { 0x33 }, 5000, 100);
-            replies.Wait();
+            replies.Join();
             Assert.Equal(new byte[] { 1, 2, 3 }, all.SelectMany(b => b).ToArray());
 
             device.Dispose();

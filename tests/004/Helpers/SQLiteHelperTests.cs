@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests.SYDENOR.Helpers
@@ -10,7 +11,7 @@ namespace Tests.SYDENOR.Helpers
     public class SQLiteHelperTests
     {
         [Fact]
-        public void Helper_CreatesTheFileQueriesAndRollsBackFailedTransactions()
+        public async Task Helper_CreatesTheFileQueriesAndRollsBackFailedTransactions()
         {
             string dir = Directory.CreateTempSubdirectory("sqlite").FullName;
             try
@@ -49,7 +50,7 @@ namespace Tests.SYDENOR.Helpers
                 Assert.False(db.TableExists("qc"));
                 Assert.False(db.TableExists(" "));
                 Assert.Equal(new[] { "Log Items", "QC_Task" }, db.GetTableNames());
-                Assert.Equal(2, db.ExecuteQueryAsync("SELECT id FROM QC_Task WHERE id > @id", new SQLiteParameter("@id", 1)).Result.Rows.Count);
+                Assert.Equal(2, (await db.ExecuteQueryAsync("SELECT id FROM QC_Task WHERE id > @id", new SQLiteParameter("@id", 1))).Rows.Count);
 
                 Assert.Throws<ArgumentException>(() => db.ExecuteQuery(" "));
                 Assert.Throws<SQLiteException>(() => db.ExecuteNonQuery("INSERT INTO Missing VALUES (1)"));
