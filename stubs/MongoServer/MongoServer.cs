@@ -103,9 +103,9 @@ namespace Stubs
         // OP_QUERY: flags, fullCollectionName, numberToSkip, numberToReturn, query.
         private static BsonDocument ReadQuery(byte[] body)
         {
-            int i = Array.IndexOf(body, (byte)0, 4) + 9;
+            int nameEnd = Array.IndexOf(body, (byte)0, 4), i = nameEnd + 9;
             BsonDocument query = ReadDoc(body, ref i);
-            string ns = System.Text.Encoding.UTF8.GetString(body, 4, Array.IndexOf(body, (byte)0, 4) - 4);
+            string ns = System.Text.Encoding.UTF8.GetString(body, 4, nameEnd - 4);
             if (query.Contains("$query"))
                 query = query["$query"].AsBsonDocument;
             query["$db"] = ns.Substring(0, ns.IndexOf('.'));
