@@ -34,13 +34,20 @@ namespace LayUI.Wpf.ExtendSb.ESCControl
         }
 
         /// <summary>
-        /// Each card reads this value when it is built in the constructor. A value assigned later
-        /// is not passed to the already created behaviors.
+        /// The command each card runs when clicked. A value assigned after the constructor is
+        /// handed to every card's behavior.
         /// </summary>
         public System.Windows.Input.ICommand ClickESCCommand
         {
             get=> _clickESCCommand; 
-            set => _clickESCCommand = value;
+            set
+            {
+                _clickESCCommand = value;
+                foreach (UIElement card in _uniformGrid.Children)
+                    foreach (Behavior behavior in Interaction.GetBehaviors(card))
+                        if (behavior is EventToCommandBehavior eventToCommand)
+                            eventToCommand.Command = value;
+            }
         }
         private void InitializeESCItems()
         {
