@@ -30,6 +30,7 @@ namespace EvnoTia
         private void ProxyUsePaw_Click(object sender, RoutedEventArgs e)
         {
             new ProxyUsePaw(Conf.proxyUsePaw).ShowDialog();
+            Conf.Update();
         }
 
         private void VerifySet_Click(object sender, RoutedEventArgs e)

@@ -24,6 +24,8 @@ namespace Tests.EvnoTia
                 Conf.Metadata().urlImport.Add(new UrlImportConf { Name = "API地址", Url = "127.0.0.1/api" });
                 Verify v = new Verify { Url = "https://check.example", Enable = true, StatusCode = "200" };
                 Conf.Metadata().verifies.Add(v);
+                Conf.proxyUsePaw.User = "user01";
+                Conf.proxyUsePaw.Password = "pw01";
                 Conf.Update();
 
                 Config back = Conf.Load();
@@ -32,6 +34,7 @@ namespace Tests.EvnoTia
                 Assert.Equal(v.Id, back.verifies.Last().Id);
                 Assert.Equal("https://check.example", back.verifies.Last().Url);
                 Assert.Equal(2, back.YZurls.Count);
+                Assert.Equal("user01|pw01", $"{back.proxyUsePaw.User}|{back.proxyUsePaw.Password}");
             }
             finally
             {

@@ -14,9 +14,9 @@ namespace EvnoTia.Configs
         public static string FileName { get; set; } = Path.Combine(AppContext.BaseDirectory, "config.json");
 
         /// <summary>
-        /// 代理账号（只在内存中）
+        /// 代理账号（随设置保存）
         /// </summary>
-        public static ProxyUsePawLoad proxyUsePaw { get; set; } = new ProxyUsePawLoad();
+        public static ProxyUsePawLoad proxyUsePaw => Metadata().proxyUsePaw;
 
         private static Config config;
 

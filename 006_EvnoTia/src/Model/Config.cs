@@ -46,6 +46,8 @@ namespace EvnoTia.Model
         public bool SetUserPsd = false;
         public string UserName = "";
         public string Psd = "";
+        //代理账号
+        public ProxyUsePawLoad proxyUsePaw = new ProxyUsePawLoad();
 
         public int xieyi = 1;
 

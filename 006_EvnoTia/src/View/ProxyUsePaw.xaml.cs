@@ -37,8 +37,8 @@ namespace EvnoTia.View
                 return;
             }
 
-            // These writes change the in-memory configuration; this method does not call
-            // Conf.Update.
+            // These writes change the in-memory configuration; the main window saves it with
+            // Conf.Update after this window closes.
             Configs.Conf.proxyUsePaw.User = this.User.Text;
             Configs.Conf.proxyUsePaw.Password = this.Pass.Password;
             MyMessageBox.ShowDialog("保存成功");
