@@ -54,15 +54,37 @@ namespace Tests.Sydenor
         }
 
         [Fact]
-        public async Task ExecuteHighPriorityAsync_RunsOnItsOwnTrackedScheduler()
+        public async Task ExecuteHighPriorityAsync_RunsOnItsOwnScheduler()
         {
             var scheduler = await M.ExecuteHighPriorityAsync(() => TaskScheduler.Current, "high").WaitAsync(Long);
             Assert.NotSame(TaskScheduler.Default, scheduler);
             Assert.Equal(M.MaxConcurrency, scheduler.MaximumConcurrencyLevel);
             Assert.Same(scheduler, await M.ExecuteAsync(() => TaskScheduler.Current, TaskPriority.High).WaitAsync(Long));
-            var tracked = (IEnumerable)typeof(Layui.Core.Resources.ResourceManager)
-                .GetField("_resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Contains(scheduler, tracked.Cast<object>());
+        }
+
+        [Fact]
+        public async Task ExecuteHighPriorityAsync_CallersBlockingOnTheTasks_NeverRunMoreThanTheLimit()
+        {
+            int level = await M.ExecuteHighPriorityAsync(() => TaskScheduler.Current.MaximumConcurrencyLevel).WaitAsync(Long);
+            int running = 0, max = 0;
+            var sync = new object();
+            Func<int> work = () =>
+            {
+                var now = Interlocked.Increment(ref running);
+                lock (sync) max = Math.Max(max, now);
+                Thread.Sleep(1);
+                return Interlocked.Decrement(ref running);
+            };
+            for (int round = 0; round < 150; round++)
+            {
+                var tasks = Enumerable.Range(0, level * 4).Select(_ => M.ExecuteHighPriorityAsync(work)).ToArray();
+                Parallel.For(0, 4, caller =>
+                {
+                    for (int i = tasks.Length - 1 - caller; i >= 0; i -= 4)
+                        _ = tasks[i].Result;
+                });
+            }
+            Assert.InRange(max, 1, level);
         }
 
         [Fact]

@@ -530,6 +530,7 @@ namespace Layui.Core.Concurrency
             private readonly object _syncLock = new object();
             private volatile bool _shutdown = false;
             private int _currentlyRunningTasks = 0;
+            [ThreadStatic] private static bool _isWorkerThread;
 
             public LimitedConcurrencyLevelTaskScheduler(int maxDegreeOfParallelism)
             {
@@ -569,9 +570,9 @@ namespace Layui.Core.Concurrency
 
             protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
             {
-                // Refuses inlining once all slots are busy, so inlined work does not exceed the
-                // limit.
-                if (_currentlyRunningTasks >= _maxDegreeOfParallelism)
+                // Inlines only on a worker, whose slot is already counted, and refuses once all
+                // slots are busy, so inlined work does not exceed the limit.
+                if (!_isWorkerThread || _currentlyRunningTasks >= _maxDegreeOfParallelism)
                     return false;
 
                 // A task that was already queued must be taken off the list first, so no worker
@@ -602,6 +603,7 @@ namespace Layui.Core.Concurrency
 
             private void ThreadWorker()
             {
+                _isWorkerThread = true;
                 while (!_shutdown)
                 {
                     Task task = null;
