@@ -11,15 +11,13 @@ namespace System.Windows.Interactivity
     public abstract class Behavior : DependencyObject
     {
         internal abstract void Attach(DependencyObject dependencyObject);
-
-        internal abstract void Detach();
     }
 
     public abstract class Behavior<T> : Behavior where T : DependencyObject
     {
         /// <summary>
-        /// The element the behavior is attached to; null before it is attached and after it is
-        /// detached. An element that is not a T fails the cast when it is added.
+        /// The element the behavior is attached to; null before it is attached. An element that is
+        /// not a T fails the cast when it is added.
         /// </summary>
         protected T AssociatedObject { get; private set; }
 
@@ -29,25 +27,15 @@ namespace System.Windows.Interactivity
             OnAttached();
         }
 
-        /// <summary>
-        /// OnDetaching still sees AssociatedObject, so a behavior can unhook what it hooked.
-        /// </summary>
-        internal override void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
-
-        // Hooks for derived behaviors, run after AssociatedObject is set and before it is cleared;
-        // the base sets up nothing of its own.
+        // Hooks for derived behaviors; the base sets up nothing of its own. Nothing here removes a
+        // behavior, so OnDetaching is never run.
         protected virtual void OnAttached() { }
 
         protected virtual void OnDetaching() { }
     }
 
     /// <summary>
-    /// The behaviors of one element: adding a behavior attaches it to that element, removing it
-    /// detaches it.
+    /// The behaviors of one element: adding a behavior attaches it to that element.
     /// </summary>
     public sealed class BehaviorCollection : Collection<Behavior>
     {
@@ -62,26 +50,6 @@ namespace System.Windows.Interactivity
         {
             base.InsertItem(index, item);
             item.Attach(_owner);
-        }
-
-        protected override void SetItem(int index, Behavior item)
-        {
-            this[index].Detach();
-            base.SetItem(index, item);
-            item.Attach(_owner);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Behavior behavior in this)
-                behavior.Detach();
-            base.ClearItems();
         }
     }
 

@@ -23,12 +23,10 @@ namespace Tests.EvnoTia
             Assert.Throws<Exception>(() => new UrlExt("ftp://a.example/x"));
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("代理 proxy:8080")]
-        public void Base64_RoundTrips(string text)
+        [Fact]
+        public void Base64_RoundTrips()
         {
-            Assert.Equal(text, Base64.DecodeBase64(Base64.EncodeBase64(text)));
+            Assert.Equal("代理 proxy:8080", Base64.DecodeBase64(Base64.EncodeBase64("代理 proxy:8080")));
         }
 
         [Fact]

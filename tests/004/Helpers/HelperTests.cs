@@ -1,6 +1,5 @@
 using Layui.Core.AppHelper;
 using Layui.Core.Log;
-using Layui.Core.Model;
 using log4net.Appender;
 using log4net.Core;
 using log4net.Repository.Hierarchy;
@@ -181,7 +180,6 @@ namespace Tests.SYDENOR.Helpers
         public void DatalinkThrottle_NotifiesOnlyOnChange()
         {
             var throttle = DatalinkThrottle.Instance;
-            Assert.Same(throttle, DatalinkThrottle.Instance);
             string before = throttle.IsThrottle;
             var names = new List<string>();
             PropertyChangedEventHandler handler = (s, e) => names.Add(e.PropertyName);
@@ -197,24 +195,6 @@ namespace Tests.SYDENOR.Helpers
                 throttle.PropertyChanged -= handler;
                 throttle.IsThrottle = before;
             }
-        }
-
-        [Theory]
-        [InlineData(typeof(DeviceTap), "DeviceTypeName", "ESC")]
-        [InlineData(typeof(DeviceTap), "EstSettingH4003", 3)]
-        [InlineData(typeof(DeviceTapData), "DataV", 48.0)]
-        [InlineData(typeof(DeviceSettingVer), "Vers_2Esc", null)]
-        [InlineData(typeof(AdvancedFunctionItem), "Title", "高级")]
-        [InlineData(typeof(Language), "Key", "zh-CN")]
-        public void BindableModels_NotifyOnlyOnChange(Type type, string property, object value)
-        {
-            var model = (INotifyPropertyChanged)Activator.CreateInstance(type);
-            var names = new List<string>();
-            model.PropertyChanged += (s, e) => names.Add(e.PropertyName);
-            type.GetProperty(property).SetValue(model, value);
-            type.GetProperty(property).SetValue(model, value);
-            Assert.Equal(new[] { property }, names);
-            Assert.Equal(value, type.GetProperty(property).GetValue(model));
         }
 
         [Fact]

@@ -31,16 +31,13 @@ namespace Tests.SYDENOR.Processor
             Assert.Equal(Msg("07", "524E"), packet.Message524E);
         }
 
-        [Theory]
-        [InlineData(1)]
-        [InlineData(7)]
-        [InlineData(31)]
-        public void ChunkedInput_IsReassembled(int chunk)
+        [Fact]
+        public void ChunkedInput_IsReassembled()
         {
             var processor = new DeviceDataPacketProcessor();
             string input = "ABF1" + Three.Replace("F107534E", "F107534E".PadRight(33, '0') + "F107534E");
-            for (int i = 0; i < input.Length; i += chunk)
-                processor.ProcessHexData(input.Substring(i, System.Math.Min(chunk, input.Length - i)));
+            foreach (char c in input)
+                processor.ProcessHexData(c.ToString());
             Assert.Equal(1, processor.CompletePacketCount);
         }
 

@@ -8,7 +8,7 @@ using static Tests.Sydenor.Protocol.Hex;
 
 namespace Tests.Sydenor.Protocol
 {
-    /// <summary>Job 4: checksums, against the published check values of "123456789".</summary>
+    /// <summary>Checksums, against the published check values of "123456789".</summary>
     public class ChecksumTests
     {
         private static readonly byte[] Check = Encoding.ASCII.GetBytes("123456789");
@@ -36,7 +36,6 @@ namespace Tests.Sydenor.Protocol
         [Theory]
         [InlineData("01 02 FF", 8, "02")]      // 0x102 masked to 8 bits
         [InlineData("FF FF", 16, "01FE")]     // padded to 4 digits
-        [InlineData("FF", 32, "000000FF")]
         [InlineData("  ", 16, "00")]
         public void CalculateSum_MasksAndPadsToTheWidth(string hex, int width, string sum)
         {

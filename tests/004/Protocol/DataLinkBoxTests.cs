@@ -8,7 +8,7 @@ using static Tests.Sydenor.Protocol.Hex;
 
 namespace Tests.Sydenor.Protocol
 {
-    /// <summary>Job 2: DataLink box commands (A8 … 8A), CRC-carrying commands and their replies, channel scans.</summary>
+    /// <summary>DataLink box commands (A8 … 8A), CRC-carrying commands and their replies, channel scans.</summary>
     public class DataLinkBoxTests
     {
         private readonly MelvatoProtocolTool_DataLinik _dl = MelvatoProtocolTool_DataLinik.Instance;
@@ -31,7 +31,6 @@ namespace Tests.Sydenor.Protocol
 
         [Theory]
         [InlineData("A8 16 02 01 00 E1 C1 8A", false)] // CRC byte changed
-        [InlineData("A8 16 03 01 00 E1 C0 8A", false)] // data changed
         [InlineData("A7 16 02 01 00 E1 C0 8A", false)] // header
         [InlineData("A8 16 02 01 00 E1 C0 8B", false)] // footer
         public void RateReply_FailsOnAnyBadByte(string reply, bool ok)

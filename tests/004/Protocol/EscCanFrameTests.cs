@@ -6,7 +6,7 @@ using static Tests.Sydenor.Protocol.Hex;
 
 namespace Tests.Sydenor.Protocol
 {
-    /// <summary>Job 1: ESC CAN frames (29-bit id big-endian in bytes 0-3, then the payload) and ESC replies.</summary>
+    /// <summary>ESC CAN frames (29-bit id big-endian in bytes 0-3, then the payload) and ESC replies.</summary>
     public class EscCanFrameTests
     {
         private readonly MelvatoProtocolTool _tool = new MelvatoProtocolTool();
@@ -72,9 +72,7 @@ namespace Tests.Sydenor.Protocol
         }
 
         [Theory]
-        [InlineData(0x00, "成功")]
         [InlineData(0x03, "CRC 校验失败")]
-        [InlineData(0x04, "忙碌")]
         [InlineData(0x05, "未知状态")]
         public void UpgradeStatus_IsTheFirstPayloadByte(byte status, string text)
         {

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Sydenor.Protocol
 {
     /// <summary>
-    /// Job 7: firmware update over the data link, driven through its send callback, which answers at once.
+    /// Firmware update over the data link, driven through its send callback, which answers at once.
     /// Frames: report id, A8, command, XMODEM CRC of A8+command low byte first, 8A; the box acknowledges 05 A8 02 FD 8A ….
     /// </summary>
     public class FirmwareUpdaterDataLinkTests

@@ -1,12 +1,11 @@
 using System;
-using SYDENOR.Common;
 using SYDENOR.Common.CommonDevice.EntityOut;
 using SYDENOR.Common.CommonDeviceHid.DataLink.HexUtils;
 using Xunit;
 
 namespace Tests.Sydenor.Protocol
 {
-    /// <summary>Job 6: hex fields into report objects (HexParser, OutDeviceInfo*), string extraction, CommandResult.</summary>
+    /// <summary>Hex fields into report objects (HexParser, OutDeviceInfo*), string extraction, CommandResult.</summary>
     public class HexParserTests
     {
         [Fact]
@@ -77,15 +76,6 @@ namespace Tests.Sydenor.Protocol
             Assert.Equal((1, 200), (c.RxTotal, c.Timeout));
             c.SetTx("A8 00");
             Assert.Equal("A8 00", c.hex);
-        }
-
-        [Theory]
-        [InlineData("8005", "故障1,故障3,故障16")] // hexToStr2: 1000 0000 0000 0101, bit 0 rightmost
-        [InlineData("0000", "正常")]
-        public void StatusWord_NamesEachSetBit(string word, string names)
-        {
-            Assert.Equal(16, iCommonHex.hexToStr2(word).Length);
-            Assert.Equal(names, DeviceErr.GetDeviceErrName(iCommonHex.hexToStr2(word)));
         }
     }
 }

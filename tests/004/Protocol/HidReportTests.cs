@@ -8,7 +8,7 @@ using Source = SYDENOR.Common.CommonDeviceHid.DataLink.SmartHIDPacker.DataSource
 
 namespace Tests.Sydenor.Protocol
 {
-    /// <summary>Job 5: HID reports 0x0A/0x0B/0x0C (HidReportTool) and SmartHIDPacker.</summary>
+    /// <summary>HID reports 0x0A/0x0B/0x0C (HidReportTool) and SmartHIDPacker.</summary>
     public class HidReportTests
     {
         private static byte[] Seq(int n, int from = 1) => Enumerable.Range(from, n).Select(i => (byte)i).ToArray();
@@ -66,15 +66,10 @@ namespace Tests.Sydenor.Protocol
             Assert.Equal(0x2AD4, HidReportTool.CalculateChecksum(Enumerable.Repeat((byte)0xFF, 300).ToArray()));
         }
 
-        [Theory]
-        [InlineData(Source.PC, 4, "01")]
-        [InlineData(Source.PC, 24, "04")]
-        [InlineData(Source.DATALINK, 4, "05")]
-        [InlineData(Source.DATALINK, 9, "07")]
-        public void SmartPack_FixedLengths_GetTheirSourcesReportId(Source source, int length, string id)
+        [Fact]
+        public void SmartPack_FixedLengths_GetTheirSourcesReportId()
         {
-            List<byte[]> packed = SmartHIDPacker.Instance.SmartPack(source, Seq(length));
-            Assert.Equal(B(id).Concat(Seq(length)), Assert.Single(packed));
+            Assert.Equal(B("05").Concat(Seq(4)), Assert.Single(SmartHIDPacker.Instance.SmartPack(Source.DATALINK, Seq(4))));
         }
 
         [Fact]

@@ -7,7 +7,7 @@ using static Tests.Sydenor.Protocol.Hex;
 
 namespace Tests.Sydenor.Protocol
 {
-    /// <summary>Job 3: upgrade frames for the CAN module (A6/A8 … 6A/8A) and the ESC bootloader (F5 …), reply checks, device info.</summary>
+    /// <summary>Upgrade frames for the CAN module (A6/A8 … 6A/8A) and the ESC bootloader (F5 …), reply checks, device info.</summary>
     public class UpgradeFrameTests
     {
         private readonly MelvatoProtocolTool_DataLinik_Can _can = MelvatoProtocolTool_DataLinik_Can.Instance;
