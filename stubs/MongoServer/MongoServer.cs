@@ -1,7 +1,8 @@
 // Stand-in for a MongoDB server (none can be had here): listens on 127.0.0.1 and answers MongoDB's
 // wire protocol (OP_MSG, and OP_QUERY for the legacy handshake) with what MongoDB.Driver sends for
 // EvnoTia.Dao.MongoDBHelper: hello/isMaster, ping, buildInfo, insert, find with equality filters,
-// delete, endSessions. Documents are kept in memory, per "db.collection".
+// delete, endSessions. Documents are kept in memory, per "db.collection". The tests start it in-process
+// on a free port; `dotnet run --project stubs/MongoServer [port]` runs it by itself (port 27017 by default).
 using System.Net;
 using System.Net.Sockets;
 using MongoDB.Bson;
@@ -12,21 +13,30 @@ namespace Stubs
     public sealed class MongoServer : IDisposable
     {
         private const int OpReply = 1, OpQuery = 2004, OpMsg = 2013;
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
         private readonly Dictionary<string, List<BsonDocument>> collections = new Dictionary<string, List<BsonDocument>>();
         private int lastId;
 
-        /// <summary>Port it listens on (a free one).</summary>
+        /// <summary>Port it listens on (a free one unless given).</summary>
         public int Port { get; }
 
-        public MongoServer()
+        public MongoServer(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             _ = AcceptAsync();
         }
 
         public void Dispose() => listener.Stop();
+
+        // Runs by itself on 127.0.0.1, at 27017 (the program's default mongoDB setting) or the port given, until stopped.
+        public static void Main(string[] args)
+        {
+            using var server = new MongoServer(args.Length == 1 ? int.Parse(args[0]) : 27017);
+            Console.WriteLine($"MongoDB stand-in listening on 127.0.0.1:{server.Port} (documents in memory only); Ctrl+C stops it.");
+            Thread.Sleep(Timeout.Infinite);
+        }
 
         private async Task AcceptAsync()
         {
