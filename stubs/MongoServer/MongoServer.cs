@@ -2,7 +2,7 @@
 // wire protocol (OP_MSG, and OP_QUERY for the legacy handshake) with what MongoDB.Driver sends for
 // EvnoTia.Dao.MongoDBHelper: hello/isMaster, ping, buildInfo, insert, find with equality filters,
 // delete, endSessions. Documents are kept in memory, per "db.collection". The tests start it in-process
-// on a free port; `dotnet run --project stubs/MongoServer [port]` runs it by itself (port 27017 by default).
+// on a free port; `dotnet run --project stubs/MongoServer [-- port]` runs it by itself (port 27017 by default).
 using System.Net;
 using System.Net.Sockets;
 using MongoDB.Bson;
