@@ -22,6 +22,7 @@ namespace Tests.GARTELIX
             var task = new BackupTask("任务");
             task.AddSourceFile(new BackupSourceInfo("/x/a.txt", 0));
             task.AddSourceFile(new BackupSourceInfo("/x/a.txt", 0));
+            task.AddSourceFile(new BackupSourceInfo("/x/none-such"));
             Assert.Single(task.SourceInfos);
 
             Assert.Null(task.GetLastBackupVersion());

@@ -14,10 +14,10 @@ namespace GARTELIX.Domain.Entities
     public class BackupSourceInfo
     {
         /// <summary>
-        /// Recomputed on every read, so changing SourcePath changes the UUID. It throws if
-        /// SourcePath is null, since ExpandEnvironmentVariables rejects null.
+        /// Recomputed on every read, so changing SourcePath changes the UUID; null while
+        /// SourcePath is null.
         /// </summary>
-        public string UUID => Md5.Encrypt32(GetFullSourcePath());
+        public string UUID => SourcePath == null ? null : Md5.Encrypt32(GetFullSourcePath());
         public int SourceType { get; set; }
         /// <summary>
         /// 源文件路径
