@@ -25,6 +25,7 @@ namespace LayUI.Wpf.MessageBox
                 // closeTime is in seconds, so 5 closes the box after five seconds.
                 timer.Interval = TimeSpan.FromSeconds(closeTime);
                 timer.Tick += Timer_Tick;
+                Closed += (s, e) => timer.Stop();
                 timer.Start();
             }
         }
@@ -119,19 +120,19 @@ namespace LayUI.Wpf.MessageBox
         new public bool? ShowDialog()
         {
             base.ShowDialog();
-            if (OkButton.Visibility == Visibility && DialogResult == true)
+            if (OkButton.Visibility == Visibility.Visible && DialogResult == true)
             {
                 return true;
             }
-            if (YesButton.Visibility == Visibility && DialogResult == true)
+            if (YesButton.Visibility == Visibility.Visible && DialogResult == true)
             {
                 return true;
             }
-            if (NoButton.Visibility == Visibility && DialogResult == false)
+            if (NoButton.Visibility == Visibility.Visible && DialogResult == false)
             {
                 return false;
             }
-            if (CancelButton.Visibility == Visibility && DialogResult == false)
+            if (CancelButton.Visibility == Visibility.Visible && DialogResult == false)
             {
                 return null;
             }
