@@ -31,7 +31,8 @@ namespace EvnoTia.View
         public void IpmortButton_Click(object sender, RoutedEventArgs e)
         {
             string url = Conf.Metadata().url.ToString();
-            addIP(url, (int)SourceEnum.url);
+            if (addIP(url, (int)SourceEnum.url) == null)
+                return;
             MyMessageBox.ShowDialog("保存成功");
             this.Close();
         }
@@ -41,10 +42,6 @@ namespace EvnoTia.View
         /// <param name="e"></param>
         protected override void OnClosing(CancelEventArgs e)
         {
-            // This repeats the import, so clicking the button and then closing fetches and reads
-            // the list a second time.
-            string url = Conf.Metadata().url.ToString();
-            addIP(url, (int)SourceEnum.url);
             base.OnClosing(e);
         }
         /// <summary>
@@ -72,8 +69,8 @@ namespace EvnoTia.View
         /// <returns></returns>
         public List<int> addIP(string s, int source)
         {
-            // Three zeros are returned when s lacks "://" and on any exception, because errors go
-            // only to Debug output.
+            // Three zeros are returned when s lacks "://"; on an exception the error is shown and
+            // null is returned.
             List<int> ints = new List<int>() { 0, 0, 0 };
             string str;
             try
@@ -85,10 +82,11 @@ namespace EvnoTia.View
                     updateUrlImport(s, source);
                     return ints;
                 }
-                HttpClient httpclient = new HttpClient();
+                using HttpClient httpclient = new HttpClient();
                 httpclient.Timeout = TimeSpan.FromMilliseconds(10000);//10s
                 // Waiting synchronously holds the calling thread for up to the 10 s timeout.
-                HttpResponseMessage resp = httpclient.GetAsync(s).GetAwaiter().GetResult();
+                using HttpResponseMessage resp = httpclient.GetAsync(s).GetAwaiter().GetResult();
+                resp.EnsureSuccessStatusCode();
                 using (HttpContent httpContent = resp.Content)
                 {
                     str = httpContent.ReadAsStringAsync().GetAwaiter().GetResult();
@@ -114,6 +112,8 @@ namespace EvnoTia.View
             catch (System.Exception e)
             {
                 Debug.WriteLine(e.Message);
+                MyMessageBox.ShowDialog(e.Message);
+                return null;
             }
             return ints;
         }
