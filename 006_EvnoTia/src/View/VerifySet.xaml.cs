@@ -283,8 +283,8 @@ namespace EvnoTia.View
             }
 
 
-            // Values are written only on "Yes"; the "No" that the dialog raises on close is
-            // ignored.
+            // Values are written only on "Yes"; on "No", which the dialog also raises on close, the
+            // boxes go back to the saved values, so closing the window does not store them.
             MyMessageBoxCan.Show("是否要保存当前数据", (r, g) =>
             {
                 if (g.Result == "Yes")
@@ -294,6 +294,12 @@ namespace EvnoTia.View
                     Conf.Metadata().verifyTimes = Int32.Parse(this.sourceTarget.Text);
                     Conf.Update();
 
+                }
+                else
+                {
+                    this.retryTimes.Text = Conf.Metadata().verifyReTryTimes.ToString();
+                    this.timeoutMs.Text = Conf.Metadata().verifyTimeOut.ToString();
+                    this.sourceTarget.Text = Conf.Metadata().verifyTimes.ToString();
                 }
             });
 
@@ -366,9 +372,9 @@ namespace EvnoTia.View
 
         public void Window_Closing(object sender, CancelEventArgs e)
         {
-            // Only positivity is checked on close, without a prompt. So, unlike save_Click, a
-            // timeout of 500 is stored here.
-            if (!IsInt(this.retryTimes.Text) || !IsInt(this.timeoutMs.Text) || !IsInt(this.sourceTarget.Text))
+            // Values outside save_Click's limits (retries 1 to 10, timeout from 1000) are not stored.
+            if (!IsInt(this.retryTimes.Text) || !IsInt(this.timeoutMs.Text) || !IsInt(this.sourceTarget.Text)
+                || Int32.Parse(this.retryTimes.Text) > 10 || Int32.Parse(this.timeoutMs.Text) < 1000)
             {
                 return;
             }
