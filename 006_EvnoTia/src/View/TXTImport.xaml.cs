@@ -30,9 +30,8 @@ namespace EvnoTia.View
                 MyMessageBox.ShowDialog("IP地址格式不合法");
                 return;
             }
-            // Any value int.TryParse accepts passes, with no range check before the proxy is
-            // added.
-            if (!int.TryParse(this.Port.Text, out int port))
+            // Only a port from 1 to 65535 is added.
+            if (!int.TryParse(this.Port.Text, out int port) || port < 1 || port > 65535)
             {
                 MyMessageBox.ShowDialog("端口格式不合法");
                 return;
