@@ -394,10 +394,8 @@ namespace GARTELIX.ConfigModule.ViewModels
                         {
                             if (model.IsBackupBusy)
                             {
-                                // A busy task ends the whole batch, not just its own step. Tasks
-                                // later in the list are skipped, and no summary or success message
-                                // is shown for the ones already done.
-                                return;
+                                // A busy task is skipped; the rest of the batch goes on.
+                                continue;
                             }
                             model.IsBackupBusy = true;
                             model.BackupBusyTips = "备份中...";
@@ -471,12 +469,10 @@ namespace GARTELIX.ConfigModule.ViewModels
                         Dictionary<BackupTask, string> DicAppError = new Dictionary<BackupTask, string>();
                         foreach (var model in selecteditems)
                         {
-                            // This check reads IsBackupBusy, while the flag set below is
-                            // IsRestoreBusy. A task that is only restoring is not caught by this
-                            // check.
-                            if (model.IsBackupBusy)
+                            // A task already restoring or backing up is skipped; the rest go on.
+                            if (model.IsRestoreBusy || model.IsBackupBusy)
                             {
-                                return;
+                                continue;
                             }
                             model.IsRestoreBusy = true;
                             model.RestoreBusyTips = "还原中...";
