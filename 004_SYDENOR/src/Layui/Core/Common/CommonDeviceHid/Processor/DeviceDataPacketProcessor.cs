@@ -82,13 +82,13 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
 
             lock (_bufferLock)
             {
-                // Appending and parsing share one lock so chunks from concurrent callers are not
-                // interleaved in the buffer.
+                // Appending, parsing and expiring share one lock so chunks from concurrent callers
+                // are not interleaved in the buffer and the pending table is never enumerated while
+                // another caller changes it.
                 _buffer.Append(hexData);
                 ProcessBuffer();
+                CleanupExpiredPackets();
             }
-
-            CleanupExpiredPackets();
         }
 
         private void ProcessBuffer()
