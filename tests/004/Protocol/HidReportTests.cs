@@ -86,6 +86,9 @@ namespace Tests.Sydenor.Protocol
             Assert.Equal(2, big.Count);
             Assert.Equal(B("0C").Concat(Seq(60)).Concat(B("00 3C")), big[0]);
             Assert.Equal(B("0C").Concat(Seq(40, 61)).Concat(B("81 28")), big[1]);
+            // Just past the tuning limits (PC 48, DATALINK 62) the data is split, not refused.
+            Assert.Equal(B("0C").Concat(Seq(48)).Concat(B("80 30")), Assert.Single(SmartHIDPacker.Instance.SmartPack(Source.PC, Seq(48))));
+            Assert.Equal(new[] { 0x00, 0x81 }, SmartHIDPacker.Instance.SmartPack(Source.DATALINK, Seq(62)).Select(r => (int)r[r.Length - 2]));
         }
     }
 }

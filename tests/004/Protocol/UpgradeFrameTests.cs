@@ -47,7 +47,8 @@ namespace Tests.Sydenor.Protocol
             Assert.Empty(_can.GenerateFirmwareDatasRequest(new byte[0], 16));
 
             byte[] info = Enumerable.Range(0, 16).Select(i => (byte)i).ToArray();
-            Assert.Equal(B("F5 21 FE 07 00 05 00 00 01 02 03 04 05 06 07 08 09 0A 0B 0C 0D 0E 0F E8 BE"),
+            // The verify frame's third byte is 0xFF - 0x21 = 0xDE, as in the other 0x21 frames.
+            Assert.Equal(B("F5 21 DE 07 00 05 00 00 01 02 03 04 05 06 07 08 09 0A 0B 0C 0D 0E 0F CF DC"),
                 _can.GenerateFirmwareVerifyRequest(5, info).Data);
             Assert.Throws<ArgumentException>(() => _can.GenerateFirmwareVerifyRequest(5, new byte[15]));
 

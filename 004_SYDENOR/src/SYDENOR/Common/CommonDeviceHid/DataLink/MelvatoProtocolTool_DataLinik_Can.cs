@@ -474,7 +474,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
             if (firmwareInfo.Length != 16)
                 throw new ArgumentException("固件信息需为 16 字节", nameof(firmwareInfo));
 
-            byte[] coreFrame = new byte[] { 0xF5, 0x21, 0xFE, 0x07, 0x00 };
+            byte[] coreFrame = new byte[] { 0xF5, 0x21, 0xDE, 0x07, 0x00 };
             byte[] packetIdBytes = System.BitConverter.GetBytes(packetId);
             // This frame has no length field. The CRC covers the five core bytes, the 2-byte
             // packet number and the 16 info bytes, giving a 25-byte frame.

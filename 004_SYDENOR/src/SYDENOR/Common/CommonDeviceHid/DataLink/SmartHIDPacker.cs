@@ -61,8 +61,8 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
                 { Tuple.Create(DataSource.DATALINK, 9), ReportId.DL_9Byte },
                 { Tuple.Create(DataSource.DATALINK, 24), ReportId.DL_24Byte },
 
-                { Tuple.Create(DataSource.PC, 48), ReportId.UartTuning },
-                { Tuple.Create(DataSource.DATALINK, 62), ReportId.CanTuning }
+                { Tuple.Create(DataSource.PC, 47), ReportId.UartTuning },
+                { Tuple.Create(DataSource.DATALINK, 60), ReportId.CanTuning }
             };
 
         // 大数据最大包大小
@@ -153,9 +153,9 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
                 if (!isLast)
                 {
                     packetNo++;
-                    // Numbers stick at 0x7F instead of wrapping, so from the 128th report on every
-                    // non-last report repeats 0x7F.
-                    if (packetNo > 0x7F) packetNo = 0x7F;
+                    // Numbers wrap from 0x7F to 0x00, as in HidReportTool.BuildReport0x0C, since the
+                    // top bit is kept for the last-report mark.
+                    if (packetNo > 0x7F) packetNo = 0x00;
                 }
             }
 
