@@ -36,7 +36,7 @@ namespace Tests.Sydenor.Protocol
         [Theory]
         [InlineData("01 02 FF", 8, "02")]      // 0x102 masked to 8 bits
         [InlineData("FF FF", 16, "01FE")]     // padded to 4 digits
-        [InlineData("  ", 16, "00")]
+        [InlineData("  ", 16, "0000")]
         public void CalculateSum_MasksAndPadsToTheWidth(string hex, int width, string sum)
         {
             Assert.Equal(sum, MelvatoCrc.CalculateSum(hex, width));

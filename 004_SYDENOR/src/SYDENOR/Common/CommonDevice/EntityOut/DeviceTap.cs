@@ -360,9 +360,8 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
             // Keeps the raw 12-character payload so GetHeightParmHexA can compare its rebuilt
             // output with what the device reported.
             EstSettingH1 = hex.Substring(22, 12);
-            // The five low characters of byte 6's string form are scaled by 10, the reverse of the
-            // /10 in GetHeightParmHexA.
-            EstSettingH1001 = iCommonHex.str2ToInt(hex6.Substring(3)) * 10;
+            // The whole of byte 6 is scaled by 10, the reverse of the /10 in GetHeightParmHexA.
+            EstSettingH1001 = iCommonHex.str2ToInt(hex6) * 10;
             // Rebuilds the 12-bit H1002 from the low nibble of byte 5 followed by all of byte 4.
             EstSettingH1002 = iCommonHex.str2ToInt(hex5.Substring(4) + hex4);
             EstSettingH1003 = iCommonHex.str2ToInt(hex1.Substring(3)) * 10;

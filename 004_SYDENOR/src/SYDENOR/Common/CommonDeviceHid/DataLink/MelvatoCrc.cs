@@ -14,9 +14,8 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
         /// <returns>返回相加结果（16进制），支持指定宽度的溢出处理</returns>
         public static string CalculateSum(string hexString, int sumWidth = 8)
         {
-            // Null, empty or whitespace input returns "00" whatever sumWidth is, so a 16-bit
-            // caller gets two digits, not four.
-            if (string.IsNullOrWhiteSpace(hexString)) return "00";
+            // Null, empty or whitespace input sums to zero, padded to the width like any sum.
+            if (string.IsNullOrWhiteSpace(hexString)) return "00".PadLeft(sumWidth / 4, '0');
 
             // 去除空格
             string cleanHex = hexString.Replace(" ", "").Trim();

@@ -271,7 +271,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
             // 6, 22, 38 and 54, so a full reply is 70 bytes. Skip and Take return whatever is
             // there, so a 24-byte reply yields a 16-byte SoftwareVersion, a 2-byte HardwareVersion
             // and two empty arrays.
-            if (response?.Length < 24)
+            if (response == null || response.Length < 24)
                 throw new ArgumentException("无效的设备信息应答");
 
             return new DeviceInfo()

@@ -52,7 +52,7 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
         /// <summary>
         /// 最后故障时运行时间
         /// </summary>
-        public TimeSpan[] LastFaultTime => Array.ConvertAll(LastFaultTimeSeconds, t => TimeSpan.FromSeconds(t));
+        public TimeSpan[] LastFaultTime => LastFaultTimeSeconds == null ? null : Array.ConvertAll(LastFaultTimeSeconds, t => TimeSpan.FromSeconds(t));
     }
 
     /// <summary>
