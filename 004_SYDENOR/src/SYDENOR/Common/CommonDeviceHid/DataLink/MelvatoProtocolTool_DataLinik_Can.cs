@@ -271,7 +271,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
             // 6, 22, 38 and 54, so a full reply is 70 bytes. Skip and Take return whatever is
             // there, so a 24-byte reply yields a 16-byte SoftwareVersion, a 2-byte HardwareVersion
             // and two empty arrays.
-            if (response?.Length < 24)
+            if (response == null || response.Length < 24)
                 throw new ArgumentException("无效的设备信息应答");
 
             return new DeviceInfo()
@@ -474,7 +474,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
             if (firmwareInfo.Length != 16)
                 throw new ArgumentException("固件信息需为 16 字节", nameof(firmwareInfo));
 
-            byte[] coreFrame = new byte[] { 0xF5, 0x21, 0xFE, 0x07, 0x00 };
+            byte[] coreFrame = new byte[] { 0xF5, 0x21, 0xDE, 0x07, 0x00 };
             byte[] packetIdBytes = System.BitConverter.GetBytes(packetId);
             // This frame has no length field. The CRC covers the five core bytes, the 2-byte
             // packet number and the 16 info bytes, giving a 25-byte frame.
