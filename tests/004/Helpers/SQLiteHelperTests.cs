@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -59,6 +60,37 @@ namespace Tests.SYDENOR.Helpers
             }
             finally
             {
+                SQLiteConnection.ClearAllPools();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public async Task GetTableNames_WaitsForARunningTransaction()
+        {
+            string dir = Directory.CreateTempSubdirectory("sqlite").FullName;
+            var db = new SQLiteHelper(Path.Combine(dir, "app.db"), true);
+            try
+            {
+                var inside = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                using var gate = new ManualResetEventSlim();
+                var transaction = Task.Run(() => db.ExecuteTransaction((connection, tx) =>
+                {
+                    new SQLiteCommand("CREATE TABLE Pending (x INTEGER)", connection, tx).ExecuteNonQuery();
+                    inside.SetResult(true);
+                    gate.Wait(TimeSpan.FromSeconds(30));
+                    throw new InvalidOperationException();
+                }));
+                await inside.Task;
+                var names = Task.Run(() => db.GetTableNames());
+                await Task.WhenAny(names, Task.Delay(500));
+                gate.Set();
+                Assert.False(await transaction);
+                Assert.Empty(await names);
+            }
+            finally
+            {
+                db.Dispose();
                 SQLiteConnection.ClearAllPools();
                 Directory.Delete(dir, true);
             }

@@ -259,26 +259,30 @@ namespace Layui.Core.Common.CommonBase
 			if (string.IsNullOrWhiteSpace(sql))
 				throw new ArgumentException("SQL语句不能为空", nameof(sql));
 
-			try
+			lock (_lockObject)
 			{
-				EnsureConnection();
-
-				// The command is not disposed here because the returned reader still uses it. The
-				// caller must dispose the reader.
-				var command = new SQLiteCommand(sql, _connection);
-				if (parameters != null)
+				try
 				{
-					command.Parameters.AddRange(parameters);
-				}
+					EnsureConnection();
 
-				var reader = command.ExecuteReader();
-                Logger.Debug("执行Reader查询成功");
-                return reader;
-			}
-			catch (Exception ex)
-			{
-                Logger.Error($"执行Reader查询失败: {sql}", ex);
-				throw;
+					// Disposing the command while its reader is open hands the command over to the
+					// reader, which disposes it when the caller disposes the reader. Rows read after
+					// return are outside the lock; GetTableNames holds it while it reads.
+					using var command = new SQLiteCommand(sql, _connection);
+					if (parameters != null)
+					{
+						command.Parameters.AddRange(parameters);
+					}
+
+					var reader = command.ExecuteReader();
+                    Logger.Debug("执行Reader查询成功");
+                    return reader;
+				}
+				catch (Exception ex)
+				{
+                    Logger.Error($"执行Reader查询失败: {sql}", ex);
+					throw;
+				}
 			}
 		}
 		#endregion
@@ -477,7 +481,8 @@ namespace Layui.Core.Common.CommonBase
 			string sql = "SELECT name FROM sqlite_master WHERE type='table' ORDER BY name";
 
 			// The reader is disposed before returning so the connection is free for the next
-			// command.
+			// command; the lock is held until then.
+			lock (_lockObject)
 			using (var reader = ExecuteReader(sql))
 			{
 				while (reader.Read())
