@@ -109,14 +109,13 @@ namespace Layui.Core.Base
             var dispatcher = Application.Current?.Dispatcher;
             if (!dispatcher.CheckAccess())
             {
-                // 使用WPF的Dispatcher.Invoke进行阻塞式调用
-                System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                // 使用WPF的Dispatcher.Invoke进行阻塞式调用，并返回对话框结果
+                return System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
 
-                    ShowDialogMessage(message, title,isModel);
+                    return ShowDialogMessage(message, title,isModel);
                 
                 });
-                return false;
             }
 
             result = null;
