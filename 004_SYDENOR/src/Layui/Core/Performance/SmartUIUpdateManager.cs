@@ -371,7 +371,8 @@ namespace Layui.Core.Performance
             // Set first so ScheduleUpdate and ticks return early from now on.
             _disposed = true;
             _batchUpdateTimer?.Dispose();
-            _updateSemaphore?.Dispose();
+            // 等正在执行的批处理释放信号量后再释放它
+            _updateSemaphore?.WaitAsync().ContinueWith(t => _updateSemaphore.Dispose());
             ClearQueues();
         }
     }
