@@ -236,6 +236,8 @@ namespace Layui.Core.Performance
             }
             catch (Exception ex)
             {
+                // 处理失败的批次计为丢弃
+                Interlocked.Add(ref _totalDropped, batch.Length);
                 Debug.WriteLine($"批量处理错误: {ex.Message}");
             }
             finally
