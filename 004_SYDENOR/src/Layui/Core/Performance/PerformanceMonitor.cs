@@ -87,20 +87,23 @@ namespace Layui.Core.Performance
             Interlocked.Increment(ref _totalOperations);
             
             // The new-entry object is built on every call, even when the key already exists.
-            // Updates change the stored instance in place and return it.
+            // Updates change the stored instance in place, under its lock, and return it.
             _metrics.AddOrUpdate(name, 
                 new PerformanceMetric { Name = name, Value = value, MinValue = value, MaxValue = value, AvgValue = value, SampleCount = 1 },
                 (key, existing) =>
                 {
-                    existing.Value = value;
-                    existing.LastUpdate = DateTime.Now;
-                    existing.MinValue = Math.Min(existing.MinValue, value);
-                    existing.MaxValue = Math.Max(existing.MaxValue, value);
-                    existing.SampleCount++;
-                    // SampleCount is incremented first, so this rescales the old mean by the
-                    // previous count. Example: mean 10 over 3 samples, new value 20 gives
-                    // (10*3+20)/4 = 12.5.
-                    existing.AvgValue = (existing.AvgValue * (existing.SampleCount - 1) + value) / existing.SampleCount;
+                    lock (existing)
+                    {
+                        existing.Value = value;
+                        existing.LastUpdate = DateTime.Now;
+                        existing.MinValue = Math.Min(existing.MinValue, value);
+                        existing.MaxValue = Math.Max(existing.MaxValue, value);
+                        existing.SampleCount++;
+                        // SampleCount is incremented first, so this rescales the old mean by the
+                        // previous count. Example: mean 10 over 3 samples, new value 20 gives
+                        // (10*3+20)/4 = 12.5.
+                        existing.AvgValue = (existing.AvgValue * (existing.SampleCount - 1) + value) / existing.SampleCount;
+                    }
                     return existing;
                 });
         }
@@ -225,8 +228,8 @@ namespace Layui.Core.Performance
                 recommendations.Add("CPU使用率较低，可以适当提高处理频率或并发度");
             }
 
-            // 内存使用检查
-            if (report.MemoryUsage < 100) // 可用内存少于100MB
+            // 内存使用检查（仅当有可用内存读数时）
+            if (report.Metrics.ContainsKey("可用内存(MB)") && report.MemoryUsage < 100) // 可用内存少于100MB
             {
                 recommendations.Add("可用内存不足，建议增加对象池使用或优化数据结构");
             }
@@ -263,8 +266,8 @@ namespace Layui.Core.Performance
             try
             {
                 sb.AppendLine("=== 系统性能报告 ===");
-                // The hh part holds only 0 to 23, so whole days of uptime are not shown.
-                sb.AppendLine($"运行时间: {report.Uptime:hh\\:mm\\:ss}");
+                // Hours are counted from TotalHours, so whole days show as more than 24 hours.
+                sb.AppendLine($"运行时间: {(int)report.Uptime.TotalHours:00}:{report.Uptime:mm\\:ss}");
                 sb.AppendLine($"总操作数: {report.TotalOperations:N0}");
                 sb.AppendLine($"操作/秒: {report.OperationsPerSecond:F1}");
                 sb.AppendLine($"CPU使用率: {report.CpuUsage:F1}%");
