@@ -377,16 +377,26 @@ namespace Layui.Core.UI
         {
             if (maxConcurrency == -1) maxConcurrency = Environment.ProcessorCount;
 
-            // Select is lazy, so the tasks start when Task.WhenAll enumerates them. Each goes
-            // through GetOrCreateRenderCache, so cached indices skip rendering.
+            // Select is lazy, so the tasks start when Task.WhenAll enumerates them; at most
+            // maxConcurrency of them render at once. Each goes through GetOrCreateRenderCache, so
+            // cached indices skip rendering.
+            using var limiter = new SemaphoreSlim(maxConcurrency);
             var tasks = items.Select(async (item) =>
             {
-                var visual = await HighPerformanceConcurrencyManager.ExecuteAsync(
-                    () => GetOrCreateRenderCache(containerId, item.Index, () => renderFunction(item.Data, item.Index)),
-                    TaskPriority.Normal,
-                    "BatchRender-" + containerId + "-" + item.Index);
+                await limiter.WaitAsync();
+                try
+                {
+                    var visual = await HighPerformanceConcurrencyManager.ExecuteAsync(
+                        () => GetOrCreateRenderCache(containerId, item.Index, () => renderFunction(item.Data, item.Index)),
+                        TaskPriority.Normal,
+                        "BatchRender-" + containerId + "-" + item.Index);
 
-                return new { item.Index, Visual = visual };
+                    return new { item.Index, Visual = visual };
+                }
+                finally
+                {
+                    limiter.Release();
+                }
             });
 
             var results = await Task.WhenAll(tasks);
