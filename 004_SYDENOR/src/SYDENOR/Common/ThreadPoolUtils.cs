@@ -214,7 +214,7 @@ namespace SYDENOR.Common
                             // an entry that is removed is recreated with 1 on the next queue.
                             if (_taskCounts.TryGetValue(pool, out var count) && count <= 0)
                             {
-                                _taskCounts.TryRemove(pool, out _);
+                                _taskCounts.TryRemove(new System.Collections.Generic.KeyValuePair<string, int>(pool, count));
                             }
                         }
                     }

@@ -44,7 +44,8 @@ namespace SYDENOR.Common
                     if (cancellationToken.CanBeCanceled)
                     {
                         // Interrupt only takes effect when the thread blocks (Sleep, Wait, Join);
-                        // purely CPU-bound code keeps running. The registration is never disposed.
+                        // purely CPU-bound code keeps running. The registration is disposed when
+                        // action ends.
                         registration = cancellationToken.Register(() =>
                         {
                             if (thread != null && thread.IsAlive)
@@ -57,7 +58,8 @@ namespace SYDENOR.Common
                     }
 
                     // 执行任务
-                    action();
+                    using (registration)
+                        action();
                 }
                 catch (ThreadInterruptedException) when (cancellationToken.IsCancellationRequested)
                 {
@@ -135,7 +137,8 @@ namespace SYDENOR.Common
                     }
                     // The caller casts state; an invalid cast surfaces as an exception routed to
                     // onException.
-                    action(state); // 执行任务
+                    using (registration)
+                        action(state); // 执行任务
                 }
                 catch (ThreadInterruptedException) when (cancellationToken.IsCancellationRequested)
                 {

@@ -47,10 +47,9 @@ namespace SYDENOR.Common
         /// </summary>
         private static void ThreadStart()
         {
-            // This check is not locked, so two first calls racing each other could each start a
-            // writer.
+            // Only the call that sets t under the rows lock starts its writer.
             if (t != null) return;
-            t = new Thread(() =>
+            var writer = new Thread(() =>
             {
                 while (true)
                 {
@@ -119,6 +118,11 @@ namespace SYDENOR.Common
                     }
                 }
             });
+            lock (rows)
+            {
+                if (t != null) return;
+                t = writer;
+            }
             // The time suffix makes the writer thread name unique; the background flag means
             // queued entries can be lost when the process exits.
             iError.t.Name = "日志" + DateTime.Now.ToString("HHmmssfff");
