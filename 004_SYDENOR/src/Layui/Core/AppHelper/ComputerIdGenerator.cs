@@ -85,8 +85,8 @@ namespace Layui.Core.AppHelper
 		// 获取处理器ID
 		private static string GetProcessorId()
 		{
-			var managementClass = new ManagementClass("Win32_Processor");
-			var instances = managementClass.GetInstances();
+			using var managementClass = new ManagementClass("Win32_Processor");
+			using var instances = managementClass.GetInstances();
 
 			// Only the first instance is read. If there are no instances, the result is an empty
 			// string.
@@ -101,8 +101,8 @@ namespace Layui.Core.AppHelper
 		// 获取主板ID
 		private static string GetMotherboardId()
 		{
-			var managementClass = new ManagementClass("Win32_BaseBoard");
-			var instances = managementClass.GetInstances();
+			using var managementClass = new ManagementClass("Win32_BaseBoard");
+			using var instances = managementClass.GetInstances();
 
 			foreach (var instance in instances)
 			{
@@ -115,8 +115,8 @@ namespace Layui.Core.AppHelper
 		// 获取硬盘ID
 		private static string GetDiskDriveId()
 		{
-			var managementClass = new ManagementClass("Win32_DiskDrive");
-			var instances = managementClass.GetInstances();
+			using var managementClass = new ManagementClass("Win32_DiskDrive");
+			using var instances = managementClass.GetInstances();
 
 			foreach (var instance in instances)
 			{

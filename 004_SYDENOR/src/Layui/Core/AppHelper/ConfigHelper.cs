@@ -53,8 +53,8 @@ namespace Layui.Core.AppHelper
 			}
 		}
 
-		// 写入或更新配置值
-		public static void WriteValue(string key, string value)
+		// 写入或更新配置值，失败时返回false
+		public static bool WriteValue(string key, string value)
 		{
 			try
 			{
@@ -77,17 +77,19 @@ namespace Layui.Core.AppHelper
 				// 如果未找到，添加新键值对
 				if (!keyFound)
 				{
-					// New keys go at the end of the file, and any failure is only written to the
-					// console.
+					// New keys go at the end of the file; a failure is written to the console and
+					// returns false.
 					lines.Add($"{key}={value}");
 				}
 
 				// 写回文件
 				File.WriteAllLines(_configFilePath, lines);
+				return true;
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine($"写入配置文件时出错: {ex.Message}");
+				return false;
 			}
 		}
 

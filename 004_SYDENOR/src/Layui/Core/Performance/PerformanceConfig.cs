@@ -187,9 +187,9 @@ namespace Layui.Core.Performance
         }
 
         /// <summary>
-        /// 保存配置到文件
+        /// 保存配置到文件，失败时返回false
         /// </summary>
-        public void SaveConfig()
+        public bool SaveConfig()
         {
             try
             {
@@ -204,10 +204,12 @@ namespace Layui.Core.Performance
                 // afterwards fixes every setting, including machine-dependent ones.
                 var json = JsonConvert.SerializeObject(this, Formatting.Indented);
                 File.WriteAllText(ConfigFilePath, json);
+                return true;
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine($"[性能配置] 保存配置文件失败: {ex.Message}");
+                return false;
             }
         }
 
