@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
@@ -35,14 +34,6 @@ namespace EvnoTia.View
                 return;
             MyMessageBox.ShowDialog("保存成功");
             this.Close();
-        }
-        /// <summary>
-        /// 窗口关闭前
-        /// </summary>
-        /// <param name="e"></param>
-        protected override void OnClosing(CancelEventArgs e)
-        {
-            base.OnClosing(e);
         }
         /// <summary>
         /// 点击清空按钮
@@ -101,7 +92,6 @@ namespace EvnoTia.View
                     str = str.Replace("\\s", " ");
                     Debug.WriteLine(str);
                     HttpRepository repository = new HttpRepository();
-                    httpclient.Dispose();
                     // A trailing newline or adjacent separators yield empty entries in r.
                     string[] r = str.Split('\n');
 
