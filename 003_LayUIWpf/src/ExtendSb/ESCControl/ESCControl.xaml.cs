@@ -115,8 +115,8 @@ namespace LayUI.Wpf.ExtendSb.ESCControl
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
 
-            var aGrid = new Grid();
-            aGrid.Children.Add(new Border()
+            var headerGrid = new Grid();
+            headerGrid.Children.Add(new Border()
             {
                 BorderBrush = (Brush)Application.Current.Resources["Blue"],
                 Width = 60,
@@ -126,14 +126,14 @@ namespace LayUI.Wpf.ExtendSb.ESCControl
                 CornerRadius = new CornerRadius(3)
             });
 
-            aGrid.Children.Add(new TextBlock
+            headerGrid.Children.Add(new TextBlock
             {
                 Margin = new Thickness(0,15,0,0),
                 Text = $"电调{escItem.Id}",
                 HorizontalAlignment = HorizontalAlignment.Center
             });
 
-            var aCheckBlock = new LayUI.Wpf.Controls.LayCheckBox()
+            var connectedCheckBox = new LayUI.Wpf.Controls.LayCheckBox()
             {
                 Margin = new Thickness(0, 15, 5, 0),
                 IsChecked = escItem.IsConnected,
@@ -142,18 +142,18 @@ namespace LayUI.Wpf.ExtendSb.ESCControl
                 VerticalAlignment = VerticalAlignment.Center,
             };
 
-            BindingOperations.SetBinding(aCheckBlock, ToggleButton.IsCheckedProperty, new Binding("IsConnected")
+            BindingOperations.SetBinding(connectedCheckBox, ToggleButton.IsCheckedProperty, new Binding("IsConnected")
             {
                 Mode = BindingMode.TwoWay
             });
 
-            aGrid.Children.Add(aCheckBlock);
+            headerGrid.Children.Add(connectedCheckBox);
 
-            grid.Children.Add(aGrid);
-            Grid.SetRow(aGrid,0);
+            grid.Children.Add(headerGrid);
+            Grid.SetRow(headerGrid,0);
 
 
-            var bGrid = new Grid();
+            var iconGrid = new Grid();
 
             // Fill stretches the bound path geometry to 70×70, whatever the resource's own size.
             var viewBox = new Viewbox()
@@ -180,33 +180,33 @@ namespace LayUI.Wpf.ExtendSb.ESCControl
             });
 
             viewBox.Child = path;
-            bGrid.Children.Add(viewBox);
+            iconGrid.Children.Add(viewBox);
 
-            grid.Children.Add(bGrid);
+            grid.Children.Add(iconGrid);
 
-            Grid.SetRow(bGrid,1);
+            Grid.SetRow(iconGrid,1);
 
 
-            var cGrid =new StackPanel();
-            var text = new TextBlock
+            var statusPanel =new StackPanel();
+            var statusText = new TextBlock
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
                 FontSize = 24
             };
-            BindingOperations.SetBinding(text, TextBlock.TextProperty, new Binding("Status")
+            BindingOperations.SetBinding(statusText, TextBlock.TextProperty, new Binding("Status")
             {
                 Converter = new ESCStatusToTextConverter(),
                 Mode = BindingMode.OneWay
             });
 
             // The text colour uses the same converter as the icon fill, so they always match.
-            BindingOperations.SetBinding(text, TextBlock.ForegroundProperty, new Binding("Status")
+            BindingOperations.SetBinding(statusText, TextBlock.ForegroundProperty, new Binding("Status")
             {
                 Converter = new ESCStatusToBrushConverter(),
                 Mode = BindingMode.OneWay
             });
 
-            var aText = new TextBlock
+            var statusLabel = new TextBlock
             {
                 Text = "状态",
                 HorizontalAlignment = HorizontalAlignment.Center,
@@ -214,27 +214,27 @@ namespace LayUI.Wpf.ExtendSb.ESCControl
                 Foreground = (Brush)Application.Current.Resources["Gray"]
             };
 
-            cGrid.Children.Add(text);
-            cGrid.Children.Add(aText);
+            statusPanel.Children.Add(statusText);
+            statusPanel.Children.Add(statusLabel);
 
 
-            grid.Children.Add(cGrid);
+            grid.Children.Add(statusPanel);
 
-            Grid.SetRow(cGrid, 2);
+            Grid.SetRow(statusPanel, 2);
 
 
-            var eGrid = new Border()
+            var channelBorder = new Border()
             {
                 Background = Brushes.White,
                 Height =40,
                 CornerRadius = new CornerRadius(10),
                 Margin = new Thickness(10)
             };
-            var fGrid = new Grid();
-            fGrid.Children.Add(new TextBlock() { Text = "通道", Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center });
+            var channelGrid = new Grid();
+            channelGrid.Children.Add(new TextBlock() { Text = "通道", Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center });
             // NaN width lets the right-aligned box size to its content after the 30-pixel left
             // margin that clears the label.
-            var workTextBox = new LayUI.Wpf.Controls.LayTextBox()
+            var channelTextBox = new LayUI.Wpf.Controls.LayTextBox()
             {
                 Width = double.NaN,
                 Margin = new Thickness(30, 5, 0, 5),
@@ -242,32 +242,32 @@ namespace LayUI.Wpf.ExtendSb.ESCControl
                 HorizontalAlignment = HorizontalAlignment.Right,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            Extend.LayTextBoxHelper.SetInputType(workTextBox, Enum.InputType.Number);
+            Extend.LayTextBoxHelper.SetInputType(channelTextBox, Enum.InputType.Number);
             // TwoWay writes typed digits back to the item's Channel. The Number input type limits
             // what can be entered.
-            BindingOperations.SetBinding(workTextBox, TextBox.TextProperty, new Binding("Channel")
+            BindingOperations.SetBinding(channelTextBox, TextBox.TextProperty, new Binding("Channel")
             {
                 Mode = BindingMode.TwoWay
 
             });
-            workTextBox.Watermark = "请输入";
-            fGrid.Children.Add(workTextBox);
-            eGrid.Child = fGrid;
-            grid.Children.Add(eGrid);
+            channelTextBox.Watermark = "请输入";
+            channelGrid.Children.Add(channelTextBox);
+            channelBorder.Child = channelGrid;
+            grid.Children.Add(channelBorder);
 
-            Grid.SetRow(eGrid, 3);
+            Grid.SetRow(channelBorder, 3);
 
 
-            var iGrid = new Border()
+            var throttleChannelBorder = new Border()
             {
                 Background = Brushes.White,
                 Height = 40,
                 CornerRadius = new CornerRadius(10),
                 Margin = new Thickness(10)
             };
-            var jGrid = new Grid();
-            jGrid.Children.Add(new TextBlock() { Text = "油门通道", Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center });
-            var lnTextBox = new LayUI.Wpf.Controls.LayTextBox()
+            var throttleChannelGrid = new Grid();
+            throttleChannelGrid.Children.Add(new TextBlock() { Text = "油门通道", Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center });
+            var throttleChannelTextBox = new LayUI.Wpf.Controls.LayTextBox()
             {
                 Width = double.NaN,
                 Margin = new Thickness(30, 5, 0, 5),
@@ -275,19 +275,19 @@ namespace LayUI.Wpf.ExtendSb.ESCControl
                 HorizontalAlignment = HorizontalAlignment.Right,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            Extend.LayTextBoxHelper.SetInputType(lnTextBox, Enum.InputType.Number);
+            Extend.LayTextBoxHelper.SetInputType(throttleChannelTextBox, Enum.InputType.Number);
             // Same layout as the channel row, bound to ThrottleChannel instead.
-            BindingOperations.SetBinding(lnTextBox, TextBox.TextProperty, new Binding("ThrottleChannel")
+            BindingOperations.SetBinding(throttleChannelTextBox, TextBox.TextProperty, new Binding("ThrottleChannel")
             {
                 Mode = BindingMode.TwoWay
 
             });
-            lnTextBox.Watermark = "请输入";
-            jGrid.Children.Add(lnTextBox);
-            iGrid.Child = jGrid;
-            grid.Children.Add(iGrid);
+            throttleChannelTextBox.Watermark = "请输入";
+            throttleChannelGrid.Children.Add(throttleChannelTextBox);
+            throttleChannelBorder.Child = throttleChannelGrid;
+            grid.Children.Add(throttleChannelBorder);
 
-            Grid.SetRow(iGrid, 4);
+            Grid.SetRow(throttleChannelBorder, 4);
 
             border.Child = grid;
             return border;
