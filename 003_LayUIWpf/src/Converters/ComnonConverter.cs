@@ -47,13 +47,13 @@ namespace LayUI.Wpf.Converters
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string b = "otherValue";
+            string otherValue = "otherValue";
 
             var strs = parameter.ToString().ToLower().Split(':');
 
-            if (value == null) return b;
-            var aa = value.ToString().ToLower();
-            if (aa != strs[1]) return b;
+            if (value == null) return otherValue;
+            var text = value.ToString().ToLower();
+            if (text != strs[1]) return otherValue;
             return strs[0].Contains('|') ? strs[0].Split('|')[0] : strs[0];
         }
     }
