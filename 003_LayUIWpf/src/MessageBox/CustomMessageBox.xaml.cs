@@ -12,7 +12,7 @@ namespace LayUI.Wpf.MessageBox
         /// Hides Window.DialogResult. It holds the button choice and is read by the ShowDialog
         /// below; setting it does not close the window.
         /// </summary>
-        public bool? DialogResult { get; set; }
+        new public bool? DialogResult { get; set; }
         /// <summary>
         /// A closeTime of zero or less means the box stays open until a button is pressed.
         /// </summary>
