@@ -34,13 +34,13 @@ namespace GARTELIX.ConfigModule.ViewModels
         private ConfigCacheService? _backupConfigCacheService;
 
 
-        private ObservableCollection<ConfigItemModel> _BackupConfigItems = new ObservableCollection<ConfigItemModel>();
+        private ObservableCollection<ConfigItemModel> _configItems = new ObservableCollection<ConfigItemModel>();
         public ObservableCollection<ConfigItemModel> ConfigItems
         {
-            get { return _BackupConfigItems; }
+            get { return _configItems; }
             set
             {
-                SetProperty(ref _BackupConfigItems, value);
+                SetProperty(ref _configItems, value);
                 this.RaisePropertyChanged(nameof(IsSelectedAll));
             }
         }
