@@ -55,8 +55,8 @@ namespace GARTELIX.ConfigModule.ViewModels
             {
                 if (ConfigItems.Count > 0)
                 {
-                    var selecteditecount = ConfigItems.Where(x => x.IsChecked).Count();
-                    return (selecteditecount == ConfigItems.Count) ? true : false;
+                    var selectedCount = ConfigItems.Where(x => x.IsChecked).Count();
+                    return selectedCount == ConfigItems.Count;
                 }
                 else
                 {
