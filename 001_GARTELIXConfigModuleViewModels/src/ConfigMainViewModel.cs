@@ -147,14 +147,14 @@ namespace GARTELIX.ConfigModule.ViewModels
                 param.Add("BackupTask", backupTask);
             }
 
-            LayDialog.ShowDialogWindow(BackupNavigationConstants.BackupAddView, param, (rest) =>
+            LayDialog.ShowDialogWindow(BackupNavigationConstants.BackupAddView, param, (result) =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
-                    BackupTask appconfig = rest.Parameters.GetValue<BackupTask>("BackupTask");
+                    BackupTask task = result.Parameters.GetValue<BackupTask>("BackupTask");
                     // The task is added to the cache service before the list is reloaded, so the
                     // new row comes from the stored tasks.
-                    _backupConfigCacheService.AddTask(appconfig);
+                    _backupConfigCacheService.AddTask(task);
                     LayMessage.Success("添加备份任务成功", Delay: 3);
                     InitLoad();
                 }
@@ -173,12 +173,12 @@ namespace GARTELIX.ConfigModule.ViewModels
             param.Add("BackupTask",
                 model.AppConfig.DeepCopy());
 
-            LayDialog.ShowDialogWindow(BackupNavigationConstants.BackupAddView, param, (rest) =>
+            LayDialog.ShowDialogWindow(BackupNavigationConstants.BackupAddView, param, (result) =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
-                    BackupTask appconfig = rest.Parameters.GetValue<BackupTask>("BackupTask");
-                    _backupConfigCacheService.UpdateTask(appconfig);
+                    BackupTask task = result.Parameters.GetValue<BackupTask>("BackupTask");
+                    _backupConfigCacheService.UpdateTask(task);
                     InitLoad();
                     LayMessage.Success("修改备份任务成功", Delay: 3);
                 }
@@ -188,9 +188,9 @@ namespace GARTELIX.ConfigModule.ViewModels
 
         private void ExecuteBackupDeleteCommand(ConfigItemModel model)
         {
-            LayDiglogHelper.ShowDialog("删除本备份任务会同时已备份的全部文件\r\n且本操作不可逆，请问是否继续？", rest =>
+            LayDiglogHelper.ShowDialog("删除本备份任务会同时已备份的全部文件\r\n且本操作不可逆，请问是否继续？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     // Deletion is refused while a backup is running, but no message is shown. A
                     // restore in progress is not checked here.
@@ -203,16 +203,16 @@ namespace GARTELIX.ConfigModule.ViewModels
 
                         try
                         {
-                            var result = _backupExecuteService.DeleteBackupFiles(model.AppConfig.TaskId);
-                            // A positive result counts files that could not be removed. The user
+                            var failedCount = _backupExecuteService.DeleteBackupFiles(model.AppConfig.TaskId);
+                            // A positive failedCount counts files that could not be removed. The user
                             // is offered to open the task folder under BackupRootPath to delete
                             // them by hand, and the flow still goes on to save and report success.
-                            if (result > 0)
+                            if (failedCount > 0)
                             {
                                 var msg = "部分文件删除失败，请手动删除";
-                                LayDiglogHelper.ShowDialog(msg, rest2 =>
+                                LayDiglogHelper.ShowDialog(msg, openFolderResult =>
                                 {
-                                    if (rest2.Result == ButtonResult.OK)
+                                    if (openFolderResult.Result == ButtonResult.OK)
                                     {
                                         try
                                         {
@@ -274,9 +274,9 @@ namespace GARTELIX.ConfigModule.ViewModels
 
         private void ExecuteBackupCommand(ConfigItemModel model)
         {
-            LayDiglogHelper.ShowDialog("请确认是否要备份？", rest =>
+            LayDiglogHelper.ShowDialog("请确认是否要备份？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     // A second confirmed click on a task that is already backing up does nothing.
                     // The flag is set before the background task starts, so a later click sees it
@@ -325,9 +325,9 @@ namespace GARTELIX.ConfigModule.ViewModels
 
         private void ExecuteRestoreCommand(ConfigItemModel model)
         {
-            LayDiglogHelper.ShowDialog("请确认是否要还原？", rest =>
+            LayDiglogHelper.ShowDialog("请确认是否要还原？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     if (model.IsRestoreBusy)
                     {
@@ -381,9 +381,9 @@ namespace GARTELIX.ConfigModule.ViewModels
                 LayMessage.Warning("请选择最少一项任务进行备份", Delay: 3);
                 return;
             }
-            LayDiglogHelper.ShowDialog("请确认是否要批量备份选择项？", rest =>
+            LayDiglogHelper.ShowDialog("请确认是否要批量备份选择项？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     _ = Task.Factory.StartNew(async () =>
                     {
@@ -460,9 +460,9 @@ namespace GARTELIX.ConfigModule.ViewModels
                 LayMessage.Warning("请选择最少一项任务进行还原", Delay: 3);
                 return;
             }
-            LayDiglogHelper.ShowDialog("请确认是否要批量还原选择项？", rest =>
+            LayDiglogHelper.ShowDialog("请确认是否要批量还原选择项？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     _ = Task.Factory.StartNew(async () =>
                     {
