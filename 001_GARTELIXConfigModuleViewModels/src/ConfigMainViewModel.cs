@@ -96,10 +96,8 @@ namespace GARTELIX.ConfigModule.ViewModels
         {
             this.dialogService = dialogService;
 
-#pragma warning disable MVVMTK0034
             _backupExecuteService = backupExecuteService;
             _backupConfigCacheService = backupConfigCacheService;
-#pragma warning restore MVVMTK0034
 
             #region 未开发功能
             UndevelopedCommand = new DelegateCommand(ExecuteUndevelopedCommand);
@@ -143,7 +141,7 @@ namespace GARTELIX.ConfigModule.ViewModels
                 BackupTask backupTask = new BackupTask(new DirectoryInfo(Path.GetDirectoryName(fileNames[0])).Name, true, fileNames?.Select(x => new BackupSourceInfo(x)).ToList());
                 // Sources are ordered by SourceType in descending order of its integer value, so
                 // higher-valued types are listed first.
-                backupTask.SourceInfos = backupTask.SourceInfos.OrderByDescending(x => (int)x.SourceType).ToList();
+                backupTask.SourceInfos = backupTask.SourceInfos.OrderByDescending(x => x.SourceType).ToList();
                 param.Add("BackupTask", backupTask);
             }
 
@@ -209,8 +207,7 @@ namespace GARTELIX.ConfigModule.ViewModels
                             // them by hand, and the flow still goes on to save and report success.
                             if (failedCount > 0)
                             {
-                                var msg = "部分文件删除失败，请手动删除";
-                                LayDiglogHelper.ShowDialog(msg, openFolderResult =>
+                                LayDiglogHelper.ShowDialog("部分文件删除失败，请手动删除", openFolderResult =>
                                 {
                                     if (openFolderResult.Result == ButtonResult.OK)
                                     {
