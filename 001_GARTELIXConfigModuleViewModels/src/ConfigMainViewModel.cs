@@ -34,13 +34,13 @@ namespace GARTELIX.ConfigModule.ViewModels
         private ConfigCacheService? _backupConfigCacheService;
 
 
-        private ObservableCollection<ConfigItemModel> _BackupConfigItems = new ObservableCollection<ConfigItemModel>();
+        private ObservableCollection<ConfigItemModel> _configItems = new ObservableCollection<ConfigItemModel>();
         public ObservableCollection<ConfigItemModel> ConfigItems
         {
-            get { return _BackupConfigItems; }
+            get { return _configItems; }
             set
             {
-                SetProperty(ref _BackupConfigItems, value);
+                SetProperty(ref _configItems, value);
                 this.RaisePropertyChanged(nameof(IsSelectedAll));
             }
         }
@@ -55,8 +55,8 @@ namespace GARTELIX.ConfigModule.ViewModels
             {
                 if (ConfigItems.Count > 0)
                 {
-                    var selecteditecount = ConfigItems.Where(x => x.IsChecked).Count();
-                    return (selecteditecount == ConfigItems.Count) ? true : false;
+                    var selectedCount = ConfigItems.Where(x => x.IsChecked).Count();
+                    return selectedCount == ConfigItems.Count;
                 }
                 else
                 {
@@ -96,10 +96,8 @@ namespace GARTELIX.ConfigModule.ViewModels
         {
             this.dialogService = dialogService;
 
-#pragma warning disable MVVMTK0034
             _backupExecuteService = backupExecuteService;
             _backupConfigCacheService = backupConfigCacheService;
-#pragma warning restore MVVMTK0034
 
             #region 未开发功能
             UndevelopedCommand = new DelegateCommand(ExecuteUndevelopedCommand);
@@ -143,18 +141,18 @@ namespace GARTELIX.ConfigModule.ViewModels
                 BackupTask backupTask = new BackupTask(new DirectoryInfo(Path.GetDirectoryName(fileNames[0])).Name, true, fileNames?.Select(x => new BackupSourceInfo(x)).ToList());
                 // Sources are ordered by SourceType in descending order of its integer value, so
                 // higher-valued types are listed first.
-                backupTask.SourceInfos = backupTask.SourceInfos.OrderByDescending(x => (int)x.SourceType).ToList();
+                backupTask.SourceInfos = backupTask.SourceInfos.OrderByDescending(x => x.SourceType).ToList();
                 param.Add("BackupTask", backupTask);
             }
 
-            LayDialog.ShowDialogWindow(BackupNavigationConstants.BackupAddView, param, (rest) =>
+            LayDialog.ShowDialogWindow(BackupNavigationConstants.BackupAddView, param, (result) =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
-                    BackupTask appconfig = rest.Parameters.GetValue<BackupTask>("BackupTask");
+                    BackupTask task = result.Parameters.GetValue<BackupTask>("BackupTask");
                     // The task is added to the cache service before the list is reloaded, so the
                     // new row comes from the stored tasks.
-                    _backupConfigCacheService.AddTask(appconfig);
+                    _backupConfigCacheService.AddTask(task);
                     LayMessage.Success("添加备份任务成功", Delay: 3);
                     InitLoad();
                 }
@@ -173,12 +171,12 @@ namespace GARTELIX.ConfigModule.ViewModels
             param.Add("BackupTask",
                 model.AppConfig.DeepCopy());
 
-            LayDialog.ShowDialogWindow(BackupNavigationConstants.BackupAddView, param, (rest) =>
+            LayDialog.ShowDialogWindow(BackupNavigationConstants.BackupAddView, param, (result) =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
-                    BackupTask appconfig = rest.Parameters.GetValue<BackupTask>("BackupTask");
-                    _backupConfigCacheService.UpdateTask(appconfig);
+                    BackupTask task = result.Parameters.GetValue<BackupTask>("BackupTask");
+                    _backupConfigCacheService.UpdateTask(task);
                     InitLoad();
                     LayMessage.Success("修改备份任务成功", Delay: 3);
                 }
@@ -188,9 +186,9 @@ namespace GARTELIX.ConfigModule.ViewModels
 
         private void ExecuteBackupDeleteCommand(ConfigItemModel model)
         {
-            LayDiglogHelper.ShowDialog("删除本备份任务会同时已备份的全部文件\r\n且本操作不可逆，请问是否继续？", rest =>
+            LayDiglogHelper.ShowDialog("删除本备份任务会同时已备份的全部文件\r\n且本操作不可逆，请问是否继续？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     // Deletion is refused while a backup is running, but no message is shown. A
                     // restore in progress is not checked here.
@@ -203,16 +201,15 @@ namespace GARTELIX.ConfigModule.ViewModels
 
                         try
                         {
-                            var result = _backupExecuteService.DeleteBackupFiles(model.AppConfig.TaskId);
-                            // A positive result counts files that could not be removed. The user
+                            var failedCount = _backupExecuteService.DeleteBackupFiles(model.AppConfig.TaskId);
+                            // A positive failedCount counts files that could not be removed. The user
                             // is offered to open the task folder under BackupRootPath to delete
                             // them by hand, and the flow still goes on to save and report success.
-                            if (result > 0)
+                            if (failedCount > 0)
                             {
-                                var msg = "部分文件删除失败，请手动删除";
-                                LayDiglogHelper.ShowDialog(msg, rest2 =>
+                                LayDiglogHelper.ShowDialog("部分文件删除失败，请手动删除", openFolderResult =>
                                 {
-                                    if (rest2.Result == ButtonResult.OK)
+                                    if (openFolderResult.Result == ButtonResult.OK)
                                     {
                                         try
                                         {
@@ -274,9 +271,9 @@ namespace GARTELIX.ConfigModule.ViewModels
 
         private void ExecuteBackupCommand(ConfigItemModel model)
         {
-            LayDiglogHelper.ShowDialog("请确认是否要备份？", rest =>
+            LayDiglogHelper.ShowDialog("请确认是否要备份？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     // A second confirmed click on a task that is already backing up does nothing.
                     // The flag is set before the background task starts, so a later click sees it
@@ -325,9 +322,9 @@ namespace GARTELIX.ConfigModule.ViewModels
 
         private void ExecuteRestoreCommand(ConfigItemModel model)
         {
-            LayDiglogHelper.ShowDialog("请确认是否要还原？", rest =>
+            LayDiglogHelper.ShowDialog("请确认是否要还原？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     if (model.IsRestoreBusy)
                     {
@@ -381,9 +378,9 @@ namespace GARTELIX.ConfigModule.ViewModels
                 LayMessage.Warning("请选择最少一项任务进行备份", Delay: 3);
                 return;
             }
-            LayDiglogHelper.ShowDialog("请确认是否要批量备份选择项？", rest =>
+            LayDiglogHelper.ShowDialog("请确认是否要批量备份选择项？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     _ = Task.Factory.StartNew(async () =>
                     {
@@ -460,9 +457,9 @@ namespace GARTELIX.ConfigModule.ViewModels
                 LayMessage.Warning("请选择最少一项任务进行还原", Delay: 3);
                 return;
             }
-            LayDiglogHelper.ShowDialog("请确认是否要批量还原选择项？", rest =>
+            LayDiglogHelper.ShowDialog("请确认是否要批量还原选择项？", result =>
             {
-                if (rest.Result == ButtonResult.OK)
+                if (result.Result == ButtonResult.OK)
                 {
                     _ = Task.Factory.StartNew(async () =>
                     {
