@@ -93,20 +93,20 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
             while (!string.IsNullOrEmpty(currentHex))
             {
                 // 查找当前组的包头
-                int nextHeaderIndex = currentHex.IndexOf(HeaderMarker, StringComparison.Ordinal);
+                int headerIndex = currentHex.IndexOf(HeaderMarker, StringComparison.Ordinal);
 
                 // 若找不到包头，结束解析
-                if (nextHeaderIndex == -1)
+                if (headerIndex == -1)
                 {
                     break;
                 }
 
                 // 查找下一个包头（作为当前组的结束标记）
-                int nextHeaderIndex2 = currentHex.IndexOf(HeaderMarker,
-                    nextHeaderIndex + HeaderMarker.Length, StringComparison.Ordinal);
+                int nextHeaderIndex = currentHex.IndexOf(HeaderMarker,
+                    headerIndex + HeaderMarker.Length, StringComparison.Ordinal);
 
                 string currentGroupHex;
-                if (nextHeaderIndex2 == -1)
+                if (nextHeaderIndex == -1)
                 {
                     // 最后一组：取剩余全部数据
                     currentGroupHex = currentHex;
@@ -115,9 +115,9 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
                 else
                 {
                     // 非最后一组：取到下一个包头前的数据
-                    currentGroupHex = currentHex.Substring(0, nextHeaderIndex2);
+                    currentGroupHex = currentHex.Substring(0, nextHeaderIndex);
                     // 剩余数据（从下一个包头开始）继续解析
-                    currentHex = currentHex.Substring(nextHeaderIndex2);
+                    currentHex = currentHex.Substring(nextHeaderIndex);
                 }
 
                 // 解析当前故障详情组
@@ -153,11 +153,11 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
 
             byte faultTypeCode = data[index++];
             // The fault type comes from the group's position, not from the type byte read above.
-            var faultType_ = DeviceErrBlack.GetDeviceErr1(groupIndex);
+            var faultType = DeviceErrBlack.GetDeviceErr1(groupIndex);
 
             var detail = new FaultDetail
             {
-                FaultType = faultType_,
+                FaultType = faultType,
                 TotalAvailableBytes = data.Length - index - CrcLength,
 
             };
@@ -170,7 +170,7 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
             // 处理记录数为0的情况：直接返回空的详情
             if (availableRecords <= 0)
             {
-                Console.WriteLine($"警告：故障详情组（类型：{faultType_}）数据不足，无法解析任何故障记录（可用字节：{detail.TotalAvailableBytes}）");
+                Console.WriteLine($"警告：故障详情组（类型：{faultType}）数据不足，无法解析任何故障记录（可用字节：{detail.TotalAvailableBytes}）");
                 return detail; // 记录数为0时直接返回空的详情
             }
 
@@ -186,7 +186,7 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
                 var record = new DeviceFaultRecord
                 {
                     Id = (uint)(groupIndex * 1000 + recordIndex),
-                    FaultName = faultType_.Name,
+                    FaultName = faultType.Name,
                     BusVoltageRaw = ReadUInt16(data, ref index, Endianness.Big),
                     BusCurrentRaw = ReadInt16(data, ref index, Endianness.Big),
                     ThrottlePulse = ReadUInt16(data, ref index, Endianness.Big),
@@ -319,19 +319,18 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
         /// <returns></returns>
         public List<int> GetTaps(string hex)
         {
-            List<int> vs = new List<int>();
+            List<int> taps = new List<int>();
             for (int i = 0; i < hex.Length; i = i + 2)
             {
                 // A trailing odd character is taken on its own instead of failing the Substring
                 // call.
-                int boundary = i + 2 > hex.Length ? hex.Length - i : 2;
-                string str = hex.Substring(i, boundary);
-                vs.Add(iCommon.ConvertToIntSafe(str));
+                int length = i + 2 > hex.Length ? hex.Length - i : 2;
+                string str = hex.Substring(i, length);
+                taps.Add(iCommon.ConvertToIntSafe(str));
             }
             // Zero and negative results are dropped, so the list can be shorter than the number of
             // pairs.
-            vs = vs.FindAll(t => t > 0);
-            return vs;
+            return taps.FindAll(t => t > 0);
         }
         // 主程序入口
         public static void Test()
