@@ -211,7 +211,7 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
         private DeviceStats ParseFirstSegment(string hexSegment)
         {
             byte[] data = HexToBytes(hexSegment);
-            int index = 5;// 跳过5字节包头（F5 A4 5B 0A 00）
+            int index = HeaderLength;// 跳过5字节包头（F5 A4 5B 0A 00）
 
             // 144 bytes = 5 header + 2 function code + 1 id + 2 power-on count + 4 run time + 32 +
             // 32 + 64 for the three 16-entry arrays.
@@ -225,10 +225,10 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
 
             // The byte after the function code is the device id; reading it moves the index to the
             // power-on count.
-            byte id = (byte)data[index++];
+            byte id = data[index++];
 
             // 解析设备统计信息（按照文档顺序）
-            var deviceStats = new DeviceStats
+            return new DeviceStats
             {
                 Id = id,
                 PowerOnCount = ReadUInt16(data, ref index, Endianness.Big),       // 上电次数（2字节，大端）  
@@ -237,8 +237,6 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
                 LastFaultPowerOnNumber = ReadUInt16Array(data, ref index, 16, Endianness.Big),  // 16个故障码上电次数（32字节,每个2字节大端）
                 LastFaultTimeSeconds = ReadUInt32Array(data, ref index, 16, Endianness.Big)     // 16个故障码运行时间（64字节，每个4字节大端）
             };
-
-            return deviceStats;
         }
 
         // 3. 结果展示方法
