@@ -157,7 +157,6 @@ namespace Layui.Core.Common.CommonDeviceHid.Processor
                 // Characters 2–3 are the sequence byte that groups the three message types into
                 // one packet.
                 string sequenceId = rawMessage.Substring(2, 2);
-                string type = rawMessage.Substring(4, 4);
 
                 if (!_pendingPackets.TryGetValue(sequenceId, out var packet))
                 {
