@@ -349,7 +349,7 @@ namespace Layui.Core.Performance
 
             // Timeout.Infinite for both arguments stops future ticks. A callback already running
             // still completes.
-            _batchUpdateTimer?.Change(-1, -1); // 停止定时器
+            _batchUpdateTimer?.Change(Timeout.Infinite, Timeout.Infinite); // 停止定时器
             
             // 等待当前批处理完成
             await _updateSemaphore.WaitAsync();
