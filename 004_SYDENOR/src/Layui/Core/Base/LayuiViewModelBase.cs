@@ -118,15 +118,13 @@ namespace Layui.Core.Base
                 });
             }
 
-            result = null;
-
             LayUI.Wpf.Global.LayDialogParameter parameters = new();
             parameters.Add("IsModel", isModel);
             parameters.Add("Title", title);
             parameters.Add("Message", message);
-            LayUI.Wpf.Global.LayDialog.ShowDialog("DialogMessageView", parameters, rest =>
+            LayUI.Wpf.Global.LayDialog.ShowDialog("DialogMessageView", parameters, dialogResult =>
             {
-                switch (rest.Result)
+                switch (dialogResult.Result)
                 {
                     case LayUI.Wpf.Enum.ButtonResult.Yes:
                         result = true;
@@ -274,7 +272,7 @@ namespace Layui.Core.Base
         /// This is async void, so every exception is handled inside because callers cannot await
         /// it.
         /// </summary>
-        public   async void doTaskCmd(string name,Func<Task> action, string intro = "",bool isUploadFlag = true)
+        public   async void doTaskCmd(string name,Func<Task> action, string intro = "",bool showGlobalLoading = true)
         {
             // BtnIsLoading also acts as the re-entrancy guard. A second call while it is true is
             // dropped, including when ShowLoading set it.
@@ -286,7 +284,7 @@ namespace Layui.Core.Base
 
             BtnIsLoading = true;
 
-            if (isUploadFlag)
+            if (showGlobalLoading)
             {
                 if (Event != null)
                 {
@@ -332,7 +330,7 @@ namespace Layui.Core.Base
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     BtnIsLoading = false;
-                    if (isUploadFlag)
+                    if (showGlobalLoading)
                     {
                         if (Event != null)
                         {
@@ -365,9 +363,8 @@ namespace Layui.Core.Base
         public List<string> GetPageKeysBySerial()
         {
             // Fixed page keys that do not depend on any serial input.
-            var list = new List<string>() { "StatusView" ,"MultidynamicContrastView"
+            return new List<string>() { "StatusView" ,"MultidynamicContrastView"
 ,"BlackBoxView"};
-            return list;
         }
         #endregion
     }
