@@ -35,32 +35,24 @@ namespace EvnoTia.View
                 return;
             }
 
-            bool isInt = IsInt(this.retryTimes.Text);
-
-            if (!isInt)
+            if (!IsInt(this.retryTimes.Text))
             {
                 MyMessageBox.ShowDialog("重试次数必须大于0的整数");
                 return;
             }
 
-            bool isInt1 = IsInt(this.interval.Text);
-
-            if (!isInt1)
+            if (!IsInt(this.interval.Text))
             {
                 MyMessageBox.ShowDialog("间隔时间必须大于0的整数且大于1000(1秒)");
                 return;
             }
 
-            bool isInt2 = IsInt(this.timeoutMs.Text);
-
-            if (!isInt2)
+            if (!IsInt(this.timeoutMs.Text))
             {
                 MyMessageBox.ShowDialog("验证超时时间必须大于0的整数且大于1000(1秒)");
                 return;
             }
-            bool isInt3 = IsInt(this.sourceTarget.Text);
-
-            if (!isInt3)
+            if (!IsInt(this.sourceTarget.Text))
             {
                 MyMessageBox.ShowDialog("代理源数量必须大于0的整数且大于1");
                 return;
@@ -203,9 +195,7 @@ namespace EvnoTia.View
         /// </summary>
         public void save_Click(object sender, RoutedEventArgs e)
         {
-            bool isInt = IsInt(this.retryTimes.Text);
-
-            if (!isInt)
+            if (!IsInt(this.retryTimes.Text))
             {
                 MyMessageBox.Show("重试次数必须大于0的整数且小于10", (o, s) =>
                   {
@@ -222,9 +212,7 @@ namespace EvnoTia.View
             }
 
 
-            bool isInt1 = IsInt(this.interval.Text);
-
-            if (!isInt1)
+            if (!IsInt(this.interval.Text))
             {
                 MyMessageBox.Show("间隔时间必须大于0的整数且大于1000(1秒)", (o, s) =>
                 {
@@ -233,9 +221,7 @@ namespace EvnoTia.View
                 return;
             }
 
-            bool isInt2 = IsInt(this.timeoutMs.Text);
-
-            if (!isInt2)
+            if (!IsInt(this.timeoutMs.Text))
             {
                 MyMessageBox.Show("验证超时时间必须大于0的整数且大于1000(1秒)", (o, s) =>
                 {
@@ -243,9 +229,7 @@ namespace EvnoTia.View
                 });
                 return;
             }
-            bool isInt3 = IsInt(this.sourceTarget.Text);
-
-            if (!isInt3)
+            if (!IsInt(this.sourceTarget.Text))
             {
                 MyMessageBox.Show("代理源数量必须大于0的整数且大于1", (o, s) =>
                 {
