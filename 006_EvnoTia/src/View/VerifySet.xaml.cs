@@ -90,7 +90,7 @@ namespace EvnoTia.View
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(this.soCode.Text))
+            if (string.IsNullOrWhiteSpace(this.statusCode.Text))
             {
                 MyMessageBox.ShowDialog("响应码不能为空");
                 return;
@@ -131,7 +131,7 @@ namespace EvnoTia.View
 
                     SourceTarget = Int32.Parse(this.sourceTarget.Text),
 
-                    StatusCode = this.soCode.Text
+                    StatusCode = this.statusCode.Text
                 };
 
                 Conf.Metadata().verifies.Add(v);
@@ -148,7 +148,7 @@ namespace EvnoTia.View
                 Conf.Metadata().verifies[selectedIndex].Interval = Int32.Parse(this.interval.Text);
                 Conf.Metadata().verifies[selectedIndex].RetryTimes = Int32.Parse(this.retryTimes.Text);
                 Conf.Metadata().verifies[selectedIndex].SourceTarget = Int32.Parse(this.sourceTarget.Text);
-                Conf.Metadata().verifies[selectedIndex].StatusCode = this.soCode.Text;
+                Conf.Metadata().verifies[selectedIndex].StatusCode = this.statusCode.Text;
                 Conf.Metadata().verifies[selectedIndex].TimeoutMs = Int32.Parse(this.timeoutMs.Text);
                 Conf.Update();
             }
