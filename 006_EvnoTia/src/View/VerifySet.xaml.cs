@@ -373,7 +373,7 @@ namespace EvnoTia.View
             // Entries with an empty Id are hidden, so row positions in datalist need not match
             // positions in verifies. The count covers enabled entries among those shown.
             this.datalist.ItemsSource = Conf.Metadata().verifies.Where(t => t.Id != Guid.Empty).ToList();
-            this.verifyEnable.Content = "验证列表(" + Conf.Metadata().verifies.Where(t => t.Id != Guid.Empty).ToList().Where(a => a.Enable == true).Count() + ")";
+            this.verifyEnable.Content = "验证列表(" + Conf.Metadata().verifies.Where(t => t.Id != Guid.Empty).Where(a => a.Enable).Count() + ")";
         }
     }
 }
