@@ -11,7 +11,7 @@ namespace EvnoTia.Dao
         /// <returns>{ 新增数, 重复数, 无效数 }</returns>
         public List<int> ReadTxt(int source, string[] lines)
         {
-            List<int> ints = new List<int>() { 0, 0, 0 };
+            List<int> counts = new List<int>() { 0, 0, 0 };
             foreach (string line in lines)
             {
                 string s = line.Trim();
@@ -22,18 +22,18 @@ namespace EvnoTia.Dao
                 string[] p = s.Split(':');
                 if (p.Length != 2 || !MongoDBHelper.checkIP(p[0]) || !int.TryParse(p[1], out int port) || port < 1 || port > 65535)
                 {
-                    ints[2]++;
+                    counts[2]++;
                 }
                 else if (MongoDBHelper.AddProxyIP(p[0], port, source))
                 {
-                    ints[0]++;
+                    counts[0]++;
                 }
                 else
                 {
-                    ints[1]++;
+                    counts[1]++;
                 }
             }
-            return ints;
+            return counts;
         }
     }
 }

@@ -55,28 +55,28 @@ namespace EvnoTia.View
         /// <summary>
         /// 添加IP信息
         /// </summary>
-        /// <param name="s">Url链接</param>
+        /// <param name="url">Url链接</param>
         /// <param name="source">内容</param>
         /// <returns></returns>
-        public List<int> addIP(string s, int source)
+        public List<int> addIP(string url, int source)
         {
-            // Three zeros are returned when s lacks "://"; on an exception the error is shown and
+            // Three zeros are returned when url lacks "://"; on an exception the error is shown and
             // null is returned.
-            List<int> ints = new List<int>() { 0, 0, 0 };
+            List<int> counts = new List<int>() { 0, 0, 0 };
             string str;
             try
             {
                 // A string without a scheme is not fetched; it is only recorded as an import
                 // address.
-                if (s.IndexOf("://") == -1)
+                if (url.IndexOf("://") == -1)
                 {
-                    updateUrlImport(s, source);
-                    return ints;
+                    updateUrlImport(url, source);
+                    return counts;
                 }
                 using HttpClient httpclient = new HttpClient();
                 httpclient.Timeout = TimeSpan.FromMilliseconds(10000);//10s
                 // Waiting synchronously holds the calling thread for up to the 10 s timeout.
-                using HttpResponseMessage resp = httpclient.GetAsync(s).GetAwaiter().GetResult();
+                using HttpResponseMessage resp = httpclient.GetAsync(url).GetAwaiter().GetResult();
                 resp.EnsureSuccessStatusCode();
                 using (HttpContent httpContent = resp.Content)
                 {
@@ -92,10 +92,10 @@ namespace EvnoTia.View
                     str = str.Replace("\\s", " ");
                     Debug.WriteLine(str);
                     HttpRepository repository = new HttpRepository();
-                    // A trailing newline or adjacent separators yield empty entries in r.
-                    string[] r = str.Split('\n');
+                    // A trailing newline or adjacent separators yield empty entries in lines.
+                    string[] lines = str.Split('\n');
 
-                    ints = repository.ReadTxt(source, r);
+                    counts = repository.ReadTxt(source, lines);
 
                 }
             }
@@ -105,7 +105,7 @@ namespace EvnoTia.View
                 MyMessageBox.ShowDialog(e.Message);
                 return null;
             }
-            return ints;
+            return counts;
         }
         /// <summary>
         /// 更新地址信息
