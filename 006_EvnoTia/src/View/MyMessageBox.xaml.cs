@@ -36,7 +36,7 @@ namespace EvnoTia.View
                     Result = result,
                 }
             };
-            window.Result += new EventHandler<MessageBoxEventArgs>((s, e) => { result(s, e); });
+            window.Result += (s, e) => { result(s, e); };
             window.Show();
         }
 

@@ -30,7 +30,7 @@ namespace EvnoTia.View
                     Result = result,
                 }
             };
-            window.Result += new EventHandler<MessageBoxCanEventArgs>((s, e) => { result(s, e); });
+            window.Result += (s, e) => { result(s, e); };
             window.Show();
         }
         /// <summary>
