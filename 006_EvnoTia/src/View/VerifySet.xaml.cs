@@ -35,32 +35,24 @@ namespace EvnoTia.View
                 return;
             }
 
-            bool isInt = IsInt(this.retryTimes.Text);
-
-            if (!isInt)
+            if (!IsInt(this.retryTimes.Text))
             {
                 MyMessageBox.ShowDialog("重试次数必须大于0的整数");
                 return;
             }
 
-            bool isInt1 = IsInt(this.interval.Text);
-
-            if (!isInt1)
+            if (!IsInt(this.interval.Text))
             {
                 MyMessageBox.ShowDialog("间隔时间必须大于0的整数且大于1000(1秒)");
                 return;
             }
 
-            bool isInt2 = IsInt(this.timeoutMs.Text);
-
-            if (!isInt2)
+            if (!IsInt(this.timeoutMs.Text))
             {
                 MyMessageBox.ShowDialog("验证超时时间必须大于0的整数且大于1000(1秒)");
                 return;
             }
-            bool isInt3 = IsInt(this.sourceTarget.Text);
-
-            if (!isInt3)
+            if (!IsInt(this.sourceTarget.Text))
             {
                 MyMessageBox.ShowDialog("代理源数量必须大于0的整数且大于1");
                 return;
@@ -98,7 +90,7 @@ namespace EvnoTia.View
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(this.soCode.Text))
+            if (string.IsNullOrWhiteSpace(this.statusCode.Text))
             {
                 MyMessageBox.ShowDialog("响应码不能为空");
                 return;
@@ -139,7 +131,7 @@ namespace EvnoTia.View
 
                     SourceTarget = Int32.Parse(this.sourceTarget.Text),
 
-                    StatusCode = this.soCode.Text
+                    StatusCode = this.statusCode.Text
                 };
 
                 Conf.Metadata().verifies.Add(v);
@@ -156,7 +148,7 @@ namespace EvnoTia.View
                 Conf.Metadata().verifies[selectedIndex].Interval = Int32.Parse(this.interval.Text);
                 Conf.Metadata().verifies[selectedIndex].RetryTimes = Int32.Parse(this.retryTimes.Text);
                 Conf.Metadata().verifies[selectedIndex].SourceTarget = Int32.Parse(this.sourceTarget.Text);
-                Conf.Metadata().verifies[selectedIndex].StatusCode = this.soCode.Text;
+                Conf.Metadata().verifies[selectedIndex].StatusCode = this.statusCode.Text;
                 Conf.Metadata().verifies[selectedIndex].TimeoutMs = Int32.Parse(this.timeoutMs.Text);
                 Conf.Update();
             }
@@ -203,9 +195,7 @@ namespace EvnoTia.View
         /// </summary>
         public void save_Click(object sender, RoutedEventArgs e)
         {
-            bool isInt = IsInt(this.retryTimes.Text);
-
-            if (!isInt)
+            if (!IsInt(this.retryTimes.Text))
             {
                 MyMessageBox.Show("重试次数必须大于0的整数且小于10", (o, s) =>
                   {
@@ -222,9 +212,7 @@ namespace EvnoTia.View
             }
 
 
-            bool isInt1 = IsInt(this.interval.Text);
-
-            if (!isInt1)
+            if (!IsInt(this.interval.Text))
             {
                 MyMessageBox.Show("间隔时间必须大于0的整数且大于1000(1秒)", (o, s) =>
                 {
@@ -233,9 +221,7 @@ namespace EvnoTia.View
                 return;
             }
 
-            bool isInt2 = IsInt(this.timeoutMs.Text);
-
-            if (!isInt2)
+            if (!IsInt(this.timeoutMs.Text))
             {
                 MyMessageBox.Show("验证超时时间必须大于0的整数且大于1000(1秒)", (o, s) =>
                 {
@@ -243,9 +229,7 @@ namespace EvnoTia.View
                 });
                 return;
             }
-            bool isInt3 = IsInt(this.sourceTarget.Text);
-
-            if (!isInt3)
+            if (!IsInt(this.sourceTarget.Text))
             {
                 MyMessageBox.Show("代理源数量必须大于0的整数且大于1", (o, s) =>
                 {
@@ -389,7 +373,7 @@ namespace EvnoTia.View
             // Entries with an empty Id are hidden, so row positions in datalist need not match
             // positions in verifies. The count covers enabled entries among those shown.
             this.datalist.ItemsSource = Conf.Metadata().verifies.Where(t => t.Id != Guid.Empty).ToList();
-            this.verifyEnable.Content = "验证列表(" + Conf.Metadata().verifies.Where(t => t.Id != Guid.Empty).ToList().Where(a => a.Enable == true).Count() + ")";
+            this.verifyEnable.Content = "验证列表(" + Conf.Metadata().verifies.Where(t => t.Id != Guid.Empty).Where(a => a.Enable).Count() + ")";
         }
     }
 }
