@@ -285,21 +285,21 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
             // Serialises the altimeter A settings into six payload bytes that mirror the layout
             // SetHeightParamA reads, then appends a checksum. Every bit placed here must match
             // that parse, or a read-then-write round trip will change settings.
-            string strHex1 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH1002, 4));
+            string bitsH1002 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH1002, 4));
             // H1002 is written as two hex bytes, so its string form is 16 characters. Characters
             // 4–7 hold bits 11..8 and characters 8–15 hold bits 7..0, which makes it a 12-bit
             // value and drops its top four bits. For example, 0x0ABC puts BC in byte 4 and A in
             // the low nibble of byte 5.
-            string strHex2 = strHex1.Substring(4, 4);
-            string strHex3 = strHex1.Substring(8);
-            string strHex4 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH2001, 2));
-            string strHex5 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH2002, 2));
-            string strHex6 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH2003, 2));
-            string strHex7 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH3001, 2));
-            string strHex8 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH3002, 2));
+            string bitsH1002High = bitsH1002.Substring(4, 4);
+            string bitsH1002Low = bitsH1002.Substring(8);
+            string bitsH2001 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH2001, 2));
+            string bitsH2002 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH2002, 2));
+            string bitsH2003 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH2003, 2));
+            string bitsH3001 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH3001, 2));
+            string bitsH3002 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH3002, 2));
             // H1003 is stored in tens, so a value of 125 goes out as 12 and reads back as 120.
             // Only the last five characters are used below, which caps the value at 31 × 10 = 310.
-            string strHex9 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH1003 / 10, 2));
+            string bitsH1003 = iCommonHex.hexToStr2(iCommonHex.intToHex(EstSettingH1003 / 10, 2));
             // H1004, H1005 and H1006 are joined as decimal digits to form the top three characters
             // of byte 1. Each must be 0 or 1, or the string no longer has eight characters and
             // byte 1 is corrupted.
@@ -307,15 +307,15 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
 
             // Byte 1 holds the three flag characters followed by the five low characters of
             // H1003/10, matching hex1 in SetHeightParamA.
-            string hex1 = iCommonHex.intToHex(iCommonHex.str2ToInt(estSettingH1456 + strHex9.Substring(3)), 2);
+            string hex1 = iCommonHex.intToHex(iCommonHex.str2ToInt(estSettingH1456 + bitsH1003.Substring(3)), 2);
             // Byte 2 takes the low nibbles of H3001 (high half) and H3002 (low half). Values above
             // 15 lose their upper bits.
-            string hex2 = iCommonHex.intToHex(iCommonHex.str2ToInt(strHex7.Substring(4) + strHex8.Substring(4)), 2);
-            string hex3 = iCommonHex.intToHex(iCommonHex.str2ToInt(strHex5.Substring(4) + strHex6.Substring(4)), 2);
-            string hex4 = iCommonHex.intToHex(iCommonHex.str2ToInt(strHex3), 2);//两个值合并
+            string hex2 = iCommonHex.intToHex(iCommonHex.str2ToInt(bitsH3001.Substring(4) + bitsH3002.Substring(4)), 2);
+            string hex3 = iCommonHex.intToHex(iCommonHex.str2ToInt(bitsH2002.Substring(4) + bitsH2003.Substring(4)), 2);
+            string hex4 = iCommonHex.intToHex(iCommonHex.str2ToInt(bitsH1002Low), 2);//两个值合并
             // Byte 5 has the low nibble of H2001 in its high half and the top nibble of the 12-bit
             // H1002 in its low half.
-            string hex5 = iCommonHex.intToHex(iCommonHex.str2ToInt(strHex4.Substring(4) + strHex2), 2);//两个值合并
+            string hex5 = iCommonHex.intToHex(iCommonHex.str2ToInt(bitsH2001.Substring(4) + bitsH1002High), 2);//两个值合并
 
             // H1001 is also sent in tens in a whole byte. A value like 57 becomes 5, and a result
             // over 255 will not fit in two hex characters.
@@ -327,9 +327,9 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
 
             // The checksum covers the "0A" parameter marker plus the payload, so the marker must
             // match the one the device uses for block A. Block B uses "0B".
-            string cd = SYDENOR.Common.CommonDeviceHid.DataLink.MelvatoCrc.CalculateSum("0A" + hex, 8);
+            string checksum = SYDENOR.Common.CommonDeviceHid.DataLink.MelvatoCrc.CalculateSum("0A" + hex, 8);
 
-            return hex + cd;
+            return hex + checksum;
         }
 
         //高度计 低位在前 B参数  16进制常规否则发送出去
@@ -341,9 +341,9 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
             hex += iCommonHex.intToHex(EstSettingH4002 / 10, 2);
             hex += iCommonHex.intToHex(EstSettingH4001 / 10, 2);
 
-            string cd = SYDENOR.Common.CommonDeviceHid.DataLink.MelvatoCrc.CalculateSum("0B" + hex, 8);
+            string checksum = SYDENOR.Common.CommonDeviceHid.DataLink.MelvatoCrc.CalculateSum("0B" + hex, 8);
 
-            return hex + cd;
+            return hex + checksum;
         }
 
         //读取设备的参数  解析到对应参数
