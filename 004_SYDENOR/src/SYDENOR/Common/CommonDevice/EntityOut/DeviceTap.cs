@@ -88,7 +88,7 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
                 if (iCommon.ConvertToIntSafe(value) > 127) value = 127.ToString();
 
                 //是否修改了Id
-                IsChangeId = iCommon.ConvertToIntSafe(_deviceTapNo) <= 0 ? false : !(iCommon.ConvertToIntSafe(_deviceTapNo) == iCommon.ConvertToIntSafe(value));
+                IsChangeId = iCommon.ConvertToIntSafe(_deviceTapNo) > 0 && iCommon.ConvertToIntSafe(_deviceTapNo) != iCommon.ConvertToIntSafe(value);
 
                 SetProperty(ref _deviceTapNo, value);
             }
@@ -110,7 +110,7 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
                 if (iCommon.ConvertToIntSafe(value) > 20) value = 20.ToString();
 
                 //是否修改了Oil Id
-                IsChangeIdOil = iCommon.ConvertToIntSafe(_deviceTapNoOil) <= 0 ? false : !(iCommon.ConvertToIntSafe(_deviceTapNoOil) == iCommon.ConvertToIntSafe(value));
+                IsChangeIdOil = iCommon.ConvertToIntSafe(_deviceTapNoOil) > 0 && iCommon.ConvertToIntSafe(_deviceTapNoOil) != iCommon.ConvertToIntSafe(value);
 
                 SetProperty(ref _deviceTapNoOil, value);
             }
