@@ -176,53 +176,53 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
                 // the frame type at characters 4–7.
                 if (hexStr.Length == 32)
                 {
-                    var tmpflag = hexStr.Substring(4, 4);
+                    var frameType = hexStr.Substring(4, 4);
                     // Each legacy frame carries part of a sample: 524E has speed, throttle and
                     // status, 534E has voltage, current and temperature, and 544E has the three
                     // other temperatures. Each sets its own flag, and a sample is complete only
                     // when all three have arrived since the last Init.
-                    if (tmpflag.CompareTo("524E") == 0)
+                    if (frameType.CompareTo("524E") == 0)
                     {
-                        string hex6 = iCommonHex.toLB(hexStr.Substring(12, 4));
-                        string hex7 = iCommonHex.toLB(hexStr.Substring(16, 4));
-                        string hex8 = iCommonHex.toLB(hexStr.Substring(20, 4));
+                        string speedHex = iCommonHex.toLB(hexStr.Substring(12, 4));
+                        string oilHex = iCommonHex.toLB(hexStr.Substring(16, 4));
+                        string statusHex = iCommonHex.toLB(hexStr.Substring(20, 4));
                         this.DataTime = DateTime.Now;
                         this.DeviceTapId = iCommonHex.hexToInt(hexStr.Substring(2, 2));
-                        this.DataSpeed = iCommonHex.hexToInt(hex6);
+                        this.DataSpeed = iCommonHex.hexToInt(speedHex);
                         // This frame's throttle is in hundredths, whereas GetData divides by 10.
-                        this.DataOil = iCommonHex.hexToInt(hex7) / 100.0;
-                        this.DataStatus = iCommonHex.hexToInt(hex8);
-                        this.DataStatusName = DeviceErr.GetDeviceErrName(iCommonHex.hexToStr2(hex8)) + "(" + this.DataStatus.ToString("X4") + ")";
+                        this.DataOil = iCommonHex.hexToInt(oilHex) / 100.0;
+                        this.DataStatus = iCommonHex.hexToInt(statusHex);
+                        this.DataStatusName = DeviceErr.GetDeviceErrName(iCommonHex.hexToStr2(statusHex)) + "(" + this.DataStatus.ToString("X4") + ")";
                         // TypeEsc is the first character of the status word's string form.
-                        this.TypeEsc = Convert.ToInt16(iCommonHex.hexToStr2(hex8).Substring(0, 1));
+                        this.TypeEsc = Convert.ToInt16(iCommonHex.hexToStr2(statusHex).Substring(0, 1));
                         isGetHexStr1 = true;
                         resultFlag = true;
                     }
-                    else if (tmpflag.CompareTo("534E") == 0)
+                    else if (frameType.CompareTo("534E") == 0)
                     {
-                        string hex6 = iCommonHex.toLB(hexStr.Substring(12, 4));
-                        string hex7 = iCommonHex.toLB(hexStr.Substring(16, 4));
-                        string hex8 = hexStr.Substring(20, 2);
+                        string voltageHex = iCommonHex.toLB(hexStr.Substring(12, 4));
+                        string currentHex = iCommonHex.toLB(hexStr.Substring(16, 4));
+                        string tempHex = hexStr.Substring(20, 2);
                         this.DeviceTapId = iCommonHex.hexToInt(hexStr.Substring(2, 2));
-                        this.DataV = iCommonHex.hexToInt(hex6) / 10.0;
-                        this.DataA = GetHexValue(hex7) / 10.0;
-                        this.DataTemp = GetHexValue(hex8);
+                        this.DataV = iCommonHex.hexToInt(voltageHex) / 10.0;
+                        this.DataA = GetHexValue(currentHex) / 10.0;
+                        this.DataTemp = GetHexValue(tempHex);
                         isGetHexStr2 = true;
                         resultFlag = true;
                     }
-                    else if (tmpflag.CompareTo("544E") == 0)
+                    else if (frameType.CompareTo("544E") == 0)
                     {
-                        string hex6 = hexStr.Substring(12, 2);
-                        string hex7 = hexStr.Substring(14, 2);
-                        string hex8 = hexStr.Substring(16, 2);
+                        string tempMosHex = hexStr.Substring(12, 2);
+                        string tempCapHex = hexStr.Substring(14, 2);
+                        string tempMotorHex = hexStr.Substring(16, 2);
                         this.DeviceTapId = iCommonHex.hexToInt(hexStr.Substring(2, 2));
-                        this.DataTempMos = GetHexValue(hex6);
-                        this.DataTempCap = GetHexValue(hex7);
-                        this.DataTempMotor = GetHexValue(hex8);
+                        this.DataTempMos = GetHexValue(tempMosHex);
+                        this.DataTempCap = GetHexValue(tempCapHex);
+                        this.DataTempMotor = GetHexValue(tempMotorHex);
                         isGetHexStr3 = true;
                         resultFlag = true;
                     }
-                    else if (tmpflag.CompareTo("0A04") == 0)
+                    else if (frameType.CompareTo("0A04") == 0)
                     {
                         // 已统一由 AddHexStr0A04 走状态缓冲流程，这里直接忽略单帧直接解析以防塞入非顺序数据
                         resultFlag = false;
@@ -278,9 +278,9 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
                 // of byte 13. For example, 0x32 and 0x80 give 100 + 1 = 101.
                 this.DataOil = ((data[12] & 0x3F) << 1) | ((data[13] & 0x80) >> 7);
 
-                string hex8 = frame1.Substring(16, 4);
-                byte hiByte = Convert.ToByte(hex8.Substring(0, 2), 16);
-                byte loByte = Convert.ToByte(hex8.Substring(2, 2), 16);
+                string typeEscHex = frame1.Substring(16, 4);
+                byte hiByte = Convert.ToByte(typeEscHex.Substring(0, 2), 16);
+                byte loByte = Convert.ToByte(typeEscHex.Substring(2, 2), 16);
                 List<byte> byteArray = new List<byte>();
                 byteArray.Add(hiByte);
                 byteArray.Add(loByte);
@@ -478,34 +478,34 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
         /// Builds a fresh sample from the three legacy frames in fixed order. Nothing checks the
         /// lengths or frame types, so wrong input throws on Substring.
         /// </summary>
-        public static DeviceTapData GetData(string hex1, string hex2, string hex3)
+        public static DeviceTapData GetData(string frame1, string frame2, string frame3)
         {
-            string hex6 = iCommonHex.toLB(hex1.Substring(12, 4));
-            string hex7 = iCommonHex.toLB(hex1.Substring(16, 4));
-            string hex8 = iCommonHex.toLB(hex1.Substring(20, 4));
+            string speedHex = iCommonHex.toLB(frame1.Substring(12, 4));
+            string oilHex = iCommonHex.toLB(frame1.Substring(16, 4));
+            string statusHex = iCommonHex.toLB(frame1.Substring(20, 4));
 
-            string hex9 = iCommonHex.toLB(hex2.Substring(12, 4));
-            string hex10 = iCommonHex.toLB(hex2.Substring(16, 4));
-            string hex11 = hex2.Substring(20, 2);
+            string voltageHex = iCommonHex.toLB(frame2.Substring(12, 4));
+            string currentHex = iCommonHex.toLB(frame2.Substring(16, 4));
+            string tempHex = frame2.Substring(20, 2);
 
-            string hex12 = hex3.Substring(12, 2);
-            string hex13 = hex3.Substring(14, 2);
-            string hex14 = hex3.Substring(16, 2);
+            string tempMosHex = frame3.Substring(12, 2);
+            string tempCapHex = frame3.Substring(14, 2);
+            string tempMotorHex = frame3.Substring(16, 2);
 
             DeviceTapData data = new DeviceTapData();
             data.DataTime = DateTime.Now;
-            data.DeviceTapId = iCommonHex.hexToInt(hex1.Substring(2, 2));
-            data.DataSpeed = iCommonHex.hexToInt(hex6);
+            data.DeviceTapId = iCommonHex.hexToInt(frame1.Substring(2, 2));
+            data.DataSpeed = iCommonHex.hexToInt(speedHex);
             // Throttle here is in tenths, unlike the /100 in SetHexStr.
-            data.DataOil = iCommonHex.hexToInt(hex7) / 10.0;
-            data.DataV = iCommonHex.hexToInt(hex9) / 10.0;
-            data.DataA = GetHexValue(hex10) / 10.0;
-            data.DataTemp = GetHexValue(hex11);
-            data.DataTempMos = GetHexValue(hex12);
-            data.DataTempCap = GetHexValue(hex13);
-            data.DataTempMotor = GetHexValue(hex14);
-            data.DataStatus = iCommonHex.hexToInt(hex8);
-            data.DataStatusName = DeviceErr.GetDeviceErrName(iCommonHex.hexToStr2(hex8)) + "(" + data.DataStatus.ToString("X4") + ")";
+            data.DataOil = iCommonHex.hexToInt(oilHex) / 10.0;
+            data.DataV = iCommonHex.hexToInt(voltageHex) / 10.0;
+            data.DataA = GetHexValue(currentHex) / 10.0;
+            data.DataTemp = GetHexValue(tempHex);
+            data.DataTempMos = GetHexValue(tempMosHex);
+            data.DataTempCap = GetHexValue(tempCapHex);
+            data.DataTempMotor = GetHexValue(tempMotorHex);
+            data.DataStatus = iCommonHex.hexToInt(statusHex);
+            data.DataStatusName = DeviceErr.GetDeviceErrName(iCommonHex.hexToStr2(statusHex)) + "(" + data.DataStatus.ToString("X4") + ")";
 
             return data;
         }
