@@ -152,12 +152,7 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
         //是否获取到完整的16进制数据
         public bool isGetHexStrAll()
         {
-            if (isGetHexStr1 && isGetHexStr2 && isGetHexStr3)
-            {
-                return true;
-            }
-
-            return false;
+            return isGetHexStr1 && isGetHexStr2 && isGetHexStr3;
         }
 
         /// <summary>
@@ -399,7 +394,6 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
         /// </summary>
         public string ToStrCsv(int canFlag, int canRate)
         {
-            string ret = "";
             string deviceTapId;
             // Pads the ID to two digits for 0–9, so 5 becomes "05".
             if (this.DeviceTapId < 10)
@@ -468,9 +462,8 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
             }
             string dataCanSendRate = canRate.ToString();
 
-            ret = deviceTapId + "," + dataSpeed + "," + dataOil + "," + dataA + "," + dataV + "," +
+            return deviceTapId + "," + dataSpeed + "," + dataOil + "," + dataA + "," + dataV + "," +
                  dataTempMos + "," + dataTempCap + "," + dataTempMotor + "," + dataStatus + "," + dataTime + "," + dataCanSendType + "," + dataCanSendRate;
-            return ret;
 
         }
 
@@ -535,7 +528,7 @@ namespace SYDENOR.Common.CommonDevice.EntityOut
             }
             else if (hexData.Length == 1)
             {
-                val = (int)hexData[0];
+                val = hexData[0];
                 if (val > 215)
                 {
                     val = val - 256;
