@@ -23,8 +23,8 @@ namespace SYDENOR.Common.CommonDevice.Entity
         private const int MAX_RETRIES = 3; // 单次数据包最大重试次数
         private const int PACKET_SIZE = 16; // 数据包大小（16字节）
 
-        private byte[] _updateData;
-        private byte[] _updateCrc;
+        private byte[] _firmwareData1;
+        private byte[] _firmwareData2;
         private Action<string> _logAction;
         private Action<string, int, int> _logActionStep;
         private Func<CommandResult, string> _sendHex;
@@ -63,19 +63,19 @@ namespace SYDENOR.Common.CommonDevice.Entity
         /// <summary>
         /// 执行固件升级操作
         /// </summary>
-        /// <param name="data1">第一个固件数据</param>
-        /// <param name="data2">第二个固件数据</param>
+        /// <param name="firmwareData1">第一个固件数据</param>
+        /// <param name="firmwareData2">第二个固件数据</param>
         /// <returns>升级是否成功</returns>
-        public bool PerformFirmwareUpdate(byte[] data1, byte[] data2)
+        public bool PerformFirmwareUpdate(byte[] firmwareData1, byte[] firmwareData2)
         {
             try
             {
                 // The instance is shared through Instance, so these fields hold the images of the
                 // most recent call.
-                _updateData = data1;
-                _updateCrc = data2;
+                _firmwareData1 = firmwareData1;
+                _firmwareData2 = firmwareData2;
 
-                return ExecuteUpgradeProcess(_updateData, _updateCrc);
+                return ExecuteUpgradeProcess(_firmwareData1, _firmwareData2);
             }
             catch (Exception ex)
             {
@@ -106,8 +106,7 @@ namespace SYDENOR.Common.CommonDevice.Entity
             data.Add(low);
             data.Add(high);
             data.Add(0x8A);
-            var commandResult = new CommandResult(name, iCommonHex.toHexStr(data.ToArray()), "", "", 200);
-            return commandResult;
+            return new CommandResult(name, iCommonHex.toHexStr(data.ToArray()), "", "", 200);
         }
 
         #endregion 单例实现
