@@ -56,8 +56,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
         public MessagePackage GenerateCanChannelScanRequest()
         {
             byte[] request = new byte[] {0xA6, 0x11, 0xEE, 0x6A };
-            var dtpackage = request;
-            return new MessagePackage("CAN 通道扫描",dtpackage);
+            return new MessagePackage("CAN 通道扫描",request);
         }
         /// <summary>
         /// 解析CAN通道扫描应答帧，提取可用 CAN 可用 ID 通道
@@ -340,24 +339,24 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
         /// <returns></returns>
         public MessagePackage GenerateSetPacketFormatRequest(uint firmwareTotalBytes, uint packetDataSize /*必须16整数倍*/, ushort packetId = 0)
         {
-            uint v = 16;//数据对齐
+            uint alignment = 16;//数据对齐
 
             // The count rounds up so that a partial last packet is counted: 1000 bytes at 256 per
             // packet gives 4.
             uint packetCount = (uint)Math.Ceiling((double)firmwareTotalBytes / (double)packetDataSize);
-            if (packetDataSize % v != 0)
+            if (packetDataSize % alignment != 0)
                 throw new ArgumentException("单个数据包数据量需为 16 的整数倍", nameof(packetDataSize));
 
             // 转换固件大小
-            var v1 = iCommonHex.toLB(iCommonHex.ToHexString(firmwareTotalBytes, 8));
-            var v2 = iCommonHex.toLB(iCommonHex.ToHexString(packetCount, 8));
-            var v3 = iCommonHex.toLB(iCommonHex.ToHexString(packetDataSize, 8));
+            var totalBytesHex = iCommonHex.toLB(iCommonHex.ToHexString(firmwareTotalBytes, 8));
+            var packetCountHex = iCommonHex.toLB(iCommonHex.ToHexString(packetCount, 8));
+            var packetSizeHex = iCommonHex.toLB(iCommonHex.ToHexString(packetDataSize, 8));
 
             // 组装数据部分
             List<byte> formatData = new List<byte>();
-            formatData.AddRange(iCommonHex.toBytesByHexStr(v1));
-            formatData.AddRange(iCommonHex.toBytesByHexStr(v2));
-            formatData.AddRange(iCommonHex.toBytesByHexStr(v3));
+            formatData.AddRange(iCommonHex.toBytesByHexStr(totalBytesHex));
+            formatData.AddRange(iCommonHex.toBytesByHexStr(packetCountHex));
+            formatData.AddRange(iCommonHex.toBytesByHexStr(packetSizeHex));
             // Four zero bytes follow the total size, packet count and packet size, which go in
             // that order.
             formatData.AddRange(new byte[4]);
@@ -423,8 +422,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
                 Array.Copy(firmwareData, offset, chunk, 0, length);
                 // Packet numbers are the zero-based loop index, so they run from 0 to totalPackets
                 // - 1 in send order.
-                var v = GenerateFirmwareDataRequest(chunk, (uint)i);
-                requests.Add(v);
+                requests.Add(GenerateFirmwareDataRequest(chunk, (uint)i));
             }
 
             return requests;
@@ -438,8 +436,8 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
         MessagePackage GenerateFirmwareDataRequest(byte[] firmwareData, uint packetId)
         {
             byte[] coreFrame = new byte[] { 0xF5, 0x21, 0xDE, 0x06, 0x00 };
-            string v = iCommonHex.toLB(iCommonHex.ToHexString(packetId, 4));
-            byte[] packetIdBytes = iCommonHex.toBytesByHexStr(v);
+            string packetIdHex = iCommonHex.toLB(iCommonHex.ToHexString(packetId, 4));
+            byte[] packetIdBytes = iCommonHex.toBytesByHexStr(packetIdHex);
             // BitConverter gives 4 bytes in the machine's byte order, which is little-endian on
             // Windows x86 and x64. The value counts the packet number and the data, but not the
             // core bytes or the CRC.
