@@ -14,9 +14,9 @@ namespace SYDENOR.Common
     public class iError
     {
         /// <summary>
-        /// A single writer thread is shared by the whole process; t is set once and reused.
+        /// A single writer thread is shared by the whole process; writerThread is set once and reused.
         /// </summary>
-        private static Thread t = null;
+        private static Thread writerThread = null;
         private static bool isWriting = false;
         private static List<ErrorInfo> rows = new List<ErrorInfo>();
         #region 写文件
@@ -35,9 +35,8 @@ namespace SYDENOR.Common
                     sr.Dispose();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string temps = ex.Message;
             }
         }
         #endregion
@@ -47,8 +46,8 @@ namespace SYDENOR.Common
         /// </summary>
         private static void ThreadStart()
         {
-            // Only the call that sets t under the rows lock starts its writer.
-            if (t != null) return;
+            // Only the call that sets writerThread under the rows lock starts its writer.
+            if (writerThread != null) return;
             var writer = new Thread(() =>
             {
                 while (true)
@@ -68,16 +67,16 @@ namespace SYDENOR.Common
                         int length = rows.Count;
                         lock (iError.rows)
                             iError.rows.RemoveRange(0, length);
-                        List<ErrorInfo> dicRows = new List<ErrorInfo>();
+                        List<ErrorInfo> mergedRows = new List<ErrorInfo>();
                         foreach (var row in rows)
                         {
                             if (row == null) continue;
                             // Merges the batch by path and file, so each target file is opened
                             // once per pass, with messages joined by CRLF in arrival order.
-                            ErrorInfo errorRow = dicRows.Find(t => t.path == row.path && t.file == row.file);
+                            ErrorInfo errorRow = mergedRows.Find(t => t.path == row.path && t.file == row.file);
                             if (errorRow == null)
                             {
-                                dicRows.Add(row);
+                                mergedRows.Add(row);
                             }
                             else
                             {
@@ -87,28 +86,27 @@ namespace SYDENOR.Common
                         }
 
                         int rowCount = 0;
-                        foreach (var dicRow in dicRows)
+                        foreach (var mergedRow in mergedRows)
                         {
-                            rowCount += dicRow.count;
-                            string path = dicRow.path;
+                            rowCount += mergedRow.count;
+                            string path = mergedRow.path;
                             // The file name gets the date at write time, so an entry queued just
                             // before midnight can land in the next day's file.
-                            string file = dicRow.file + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
-                            WriteFile(path, file, dicRow.intro);
+                            string file = mergedRow.file + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+                            WriteFile(path, file, mergedRow.intro);
                         }
                         writeTime = DateTime.Now.Subtract(startTime).TotalMilliseconds;
                         string writePath = AppDomain.CurrentDomain.BaseDirectory + "/Log/_writelogs_";
                         string writeFile = DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
                         string writeLog = "【" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffff") + "】本次写入"
-                                          + dicRows.Count.ToString().PadLeft(5, ' ') + "个文件"
+                                          + mergedRows.Count.ToString().PadLeft(5, ' ') + "个文件"
                                           + rowCount.ToString().PadLeft(5, ' ') + "行，用时" + writeTime.ToString("0000.000") + "毫秒";
                         // Each pass also appends a statistics line with file count, line count and
                         // elapsed ms to Log/_writelogs_.
                         WriteFile(writePath, writeFile, writeLog);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string msg = ex.Message;
                     }
                     // 这里不要抛异常，否则线程会提前结束
                     finally
@@ -120,14 +118,14 @@ namespace SYDENOR.Common
             });
             lock (rows)
             {
-                if (t != null) return;
-                t = writer;
+                if (writerThread != null) return;
+                writerThread = writer;
             }
             // The time suffix makes the writer thread name unique; the background flag means
             // queued entries can be lost when the process exits.
-            iError.t.Name = "日志" + DateTime.Now.ToString("HHmmssfff");
-            iError.t.IsBackground = true;
-            iError.t.Start();
+            iError.writerThread.Name = "日志" + DateTime.Now.ToString("HHmmssfff");
+            iError.writerThread.IsBackground = true;
+            iError.writerThread.Start();
         }
 
         /// <summary>
