@@ -124,7 +124,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
         {
             // Rejects numbers that already carry the last-packet bit, so one number cannot be
             // marked twice.
-            if (packetNum > 0x7F)
+            if (packetNum > MAX_PACKET_NUM)
                 throw new ArgumentException("普通包号不能超过 0x7F");
             return (byte)(packetNum | 0x80);  // 最高位置 1
         }
@@ -134,7 +134,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
         {
             // Empty data gives an empty list, so no last-packet report is sent.
             if (data == null) throw new ArgumentNullException(nameof(data));
-            if (startPacketNum > 0x7F)
+            if (startPacketNum > MAX_PACKET_NUM)
                 throw new ArgumentException("起始包号超过最大值 0x7F");
 
             var packets = new List<byte[]>();
