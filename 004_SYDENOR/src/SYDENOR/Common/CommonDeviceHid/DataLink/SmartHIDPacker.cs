@@ -155,7 +155,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
                     packetNo++;
                     // Numbers wrap from 0x7F to 0x00, as in HidReportTool.BuildReport0x0C, since the
                     // top bit is kept for the last-report mark.
-                    if (packetNo > 0x7F) packetNo = 0x00;
+                    if (packetNo > HidReportTool.MAX_PACKET_NUM) packetNo = 0x00;
                 }
             }
 
@@ -177,15 +177,15 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
             {
                 switch (reportId)
                 {
-                    case ReportId.PC_4Byte: return PackFixed(0x01, 4, data, source);
-                    case ReportId.PC_8Byte: return PackFixed(0x02, 8, data, source);
-                    case ReportId.PC_9Byte: return PackFixed(0x03, 9, data, source);
-                    case ReportId.PC_24Byte: return PackFixed(0x04, 24, data, source);
+                    case ReportId.PC_4Byte: return PackFixed((byte)ReportId.PC_4Byte, 4, data, source);
+                    case ReportId.PC_8Byte: return PackFixed((byte)ReportId.PC_8Byte, 8, data, source);
+                    case ReportId.PC_9Byte: return PackFixed((byte)ReportId.PC_9Byte, 9, data, source);
+                    case ReportId.PC_24Byte: return PackFixed((byte)ReportId.PC_24Byte, 24, data, source);
 
-                    case ReportId.DL_4Byte: return PackFixed(0x05, 4, data, source);
-                    case ReportId.DL_8Byte: return PackFixed(0x06, 8, data, source);
-                    case ReportId.DL_9Byte: return PackFixed(0x07, 9, data, source);
-                    case ReportId.DL_24Byte: return PackFixed(0x08, 24, data, source);
+                    case ReportId.DL_4Byte: return PackFixed((byte)ReportId.DL_4Byte, 4, data, source);
+                    case ReportId.DL_8Byte: return PackFixed((byte)ReportId.DL_8Byte, 8, data, source);
+                    case ReportId.DL_9Byte: return PackFixed((byte)ReportId.DL_9Byte, 9, data, source);
+                    case ReportId.DL_24Byte: return PackFixed((byte)ReportId.DL_24Byte, 24, data, source);
 
                     case ReportId.UartTuning: return PackUartTuning(data);
                     case ReportId.CanTuning: return PackCanTuning(data);
@@ -223,7 +223,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
                 // Output is data plus ID and trailing length; it is not padded to 49 bytes like
                 // HidReportTool.BuildReport0x0A.
                 var packet = new byte[data.Length + 2];
-                packet[0] = 0x0A;
+                packet[0] = (byte)ReportId.UartTuning;
                 Array.Copy(data, 0, packet, 1, data.Length);
                 packet[packet.Length - 1] = (byte)data.Length;
                 return packet;
@@ -237,7 +237,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
 
                 // Seven zero bytes follow ID, header and length and stand where HidReportTool
                 // places the packet number, frame ID and signature.
-                var packet = new List<byte>(new byte[] { 0x0B, 0xA0, (byte)data.Length, 0, 0, 0, 0, 0, 0, 0 });
+                var packet = new List<byte>(new byte[] { (byte)ReportId.CanTuning, HidReportTool.HEADER_0x0B, (byte)data.Length, 0, 0, 0, 0, 0, 0, 0 });
                 packet.AddRange(data);
 
                 byte crc = 0;
@@ -259,7 +259,7 @@ namespace SYDENOR.Common.CommonDeviceHid.DataLink
                 // Unpadded: the packet number and valid count follow the data at once, so for
                 // short chunks they do not sit at the fixed 61/62 offsets ParseReport0x0C reads.
                 var packet = new byte[data.Length + 3];
-                packet[0] = 0x0C;
+                packet[0] = (byte)ReportId.BigData;
                 Array.Copy(data, 0, packet, 1, data.Length);
                 packet[data.Length + 1] = packetNo;
                 packet[data.Length + 2] = (byte)data.Length;
